@@ -102,7 +102,7 @@ namespace DevOperate
             if (null == dt)
             {
                 // With no table the numbering starts at 1, e.g. headEx "D" and len 3 give "D001".
-                return headEx + InitNum.ToString("0".PadLeft(len));
+                return headEx + InitNum.ToString("0".PadLeft(len, '0'));
             }
             else
             {
@@ -118,7 +118,7 @@ namespace DevOperate
                     }
                 }
                 InitNum++;
-                return headEx + InitNum.ToString("0".PadLeft(len));
+                return headEx + InitNum.ToString("0".PadLeft(len, '0'));
             }
         }
 

@@ -5,13 +5,9 @@ using System.Net.Sockets;
 using System.Net;
 using Android.Content;
 using System.Net.NetworkInformation;
-using Android.Util;
-using Android.Telephony;
 using Java.Net;
-using Android.Bluetooth;
 using System.Threading;
 using Android.Net.Wifi;
-using Android.Text;
 
 namespace DevOperate
 {
@@ -49,7 +45,8 @@ namespace DevOperate
             else
                 netDevList.Clear();
             receivebuffer = new Byte[1024];
-            m_GroupAddress_S = IPAddress.Broadcast;
+            string probeAddress = System.Environment.GetEnvironmentVariable("TOUCHCONTROLLER_BROADCAST");
+            m_GroupAddress_S = string.IsNullOrEmpty(probeAddress) ? IPAddress.Broadcast : IPAddress.Parse(probeAddress);
             m_RemoteEP = new IPEndPoint(m_GroupAddress_S, RemotePort);
             WCHm_RemoteEP = new IPEndPoint(m_GroupAddress_S, QUALABEXRemotePort);
             String LocalIP = GetIP(context);
