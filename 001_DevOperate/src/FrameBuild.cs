@@ -103,7 +103,7 @@ namespace DevOperate
             return new DataFrame { Key = key, Fun = fun, Index = index, Data = data };
         }
 
-        internal static byte Checksum(byte[] data, int end)
+        public static byte Checksum(byte[] data, int end)
         {
             int sum = 0;
             for (int i = 1; i < end; i++)

@@ -78,7 +78,7 @@ namespace TouchController.Helper
         {
             string path = Application.Context.FilesDir + "/config.xml";
             XmlElement root = null;
-            XmlDocument xmlDoc = DevExtHelper.CreateXml("Config", ref root);
+            XmlDocument xmlDoc = DevExtHelper.CreateXml("Config", out root);
             var node = xmlDoc.CreateElement("Language");
             node.InnerText = Language;
             root.AppendChild(node);
