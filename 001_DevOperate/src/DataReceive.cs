@@ -36,6 +36,10 @@ namespace DevOperate
         /// </summary>
         static Dictionary<string, int> _missed = new Dictionary<string, int>();
         const int MaxMissed = 3;
+        /// <summary>
+        /// Replies of all links are dealt with one at a time, as the project table takes one writer.
+        /// </summary>
+        static readonly object _dealing = new object();
 
         internal static void ReadLink(string ip, Stream stream)
         {
@@ -52,9 +56,12 @@ namespace DevOperate
                         return;
                     if (FrameBuild.Checksum(frame, frame.Length - 1) != frame[frame.Length - 1])
                         continue;
-                    foreach (string guid in GuidsOf(ip))
+                    lock (_dealing)
                     {
-                        Deal(guid, frame);
+                        foreach (string guid in GuidsOf(ip))
+                        {
+                            Deal(guid, frame);
+                        }
                     }
                 }
             }

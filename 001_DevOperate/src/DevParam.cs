@@ -176,7 +176,7 @@ namespace DevOperate
     {
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 16)]
         public char[] DevName = new char[16];
-        public override string ToString() { return new string(DevName); }
+        public override string ToString() { return new string(DevName).TrimEnd('\0'); }
     }
 
     [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Ansi)]

@@ -237,6 +237,9 @@ namespace TouchController
 			// aapt resource value: 0x7f02003d
 			public const int button_styles_selected_redbg = 2130837565;
 			
+			// aapt resource value: 0x7f02004a
+			public const int CurMatrixBtnSelector = 2130837578;
+			
 			// aapt resource value: 0x7f02003e
 			public const int dialog_loading = 2130837566;
 			
@@ -252,11 +255,35 @@ namespace TouchController
 			// aapt resource value: 0x7f020042
 			public const int equalizer_seekbar_thumb2 = 2130837570;
 			
+			// aapt resource value: 0x7f02004e
+			public const int gm_switch_off = 2130837582;
+			
+			// aapt resource value: 0x7f02004d
+			public const int gm_switch_off_selected = 2130837581;
+			
+			// aapt resource value: 0x7f02004f
+			public const int gm_switch_on = 2130837583;
+			
 			// aapt resource value: 0x7f020043
 			public const int Icon = 2130837571;
 			
 			// aapt resource value: 0x7f020044
 			public const int loading_bg = 2130837572;
+			
+			// aapt resource value: 0x7f020049
+			public const int MatrixBtnSelector = 2130837577;
+			
+			// aapt resource value: 0x7f020051
+			public const int my_auto_bg_checked_z = 2130837585;
+			
+			// aapt resource value: 0x7f020050
+			public const int my_auto_bg_unchecked_z = 2130837584;
+			
+			// aapt resource value: 0x7f02004b
+			public const int my_auto_out_bg = 2130837579;
+			
+			// aapt resource value: 0x7f02004c
+			public const int my_auto_out_bg_on = 2130837580;
 			
 			// aapt resource value: 0x7f020045
 			public const int sharp_styles_offline = 2130837573;
@@ -282,6 +309,30 @@ namespace TouchController
 		
 		public partial class Id
 		{
+			
+			// aapt resource value: 0x7f0800a2
+			public const int AM_btn_auto_excu = 2131230882;
+			
+			// aapt resource value: 0x7f0800a6
+			public const int AM_btn_reset_auto = 2131230886;
+			
+			// aapt resource value: 0x7f0800a1
+			public const int AM_hsv_auto = 2131230881;
+			
+			// aapt resource value: 0x7f08009f
+			public const int AM_linear_auto = 2131230879;
+			
+			// aapt resource value: 0x7f0800a0
+			public const int AM_linear_auto_out = 2131230880;
+			
+			// aapt resource value: 0x7f0800a4
+			public const int AM_slider_auto_gain = 2131230884;
+			
+			// aapt resource value: 0x7f0800a5
+			public const int AM_slider_auto_ratio = 2131230885;
+			
+			// aapt resource value: 0x7f0800a3
+			public const int AM_slider_auto_time = 2131230883;
 			
 			// aapt resource value: 0x7f08000d
 			public const int AutoPro_SeekBar = 2131230733;
@@ -328,6 +379,15 @@ namespace TouchController
 			// aapt resource value: 0x7f080015
 			public const int AutoSeekBar_verticalSeekBar1 = 2131230741;
 			
+			// aapt resource value: 0x7f08009e
+			public const int BtnMatrixRouteClear = 2131230878;
+			
+			// aapt resource value: 0x7f08009d
+			public const int BtnMatrixRouteReset = 2131230877;
+			
+			// aapt resource value: 0x7f080099
+			public const int ChannelText = 2131230873;
+			
 			// aapt resource value: 0x7f080052
 			public const int GainSeekBar_Mask = 2131230802;
 			
@@ -354,6 +414,9 @@ namespace TouchController
 			
 			// aapt resource value: 0x7f08004d
 			public const int GainSeekBar_verticalSeekBar1 = 2131230797;
+			
+			// aapt resource value: 0x7f080094
+			public const int Mask = 2131230868;
 			
 			// aapt resource value: 0x7f080056
 			public const int MatrixGainSeekBar_line1 = 2131230806;
@@ -394,6 +457,21 @@ namespace TouchController
 			// aapt resource value: 0x7f080072
 			public const int MatrixSeekBar_verticalSeekBar1 = 2131230834;
 			
+			// aapt resource value: 0x7f0800ad
+			public const int PRText = 2131230893;
+			
+			// aapt resource value: 0x7f08009a
+			public const int SeekBar = 2131230874;
+			
+			// aapt resource value: 0x7f08009b
+			public const int TickBar = 2131230875;
+			
+			// aapt resource value: 0x7f08009c
+			public const int ValueText = 2131230876;
+			
+			// aapt resource value: 0x7f080092
+			public const int autoLayout = 2131230866;
+			
 			// aapt resource value: 0x7f080047
 			public const int autoMixer = 2131230791;
 			
@@ -414,6 +492,9 @@ namespace TouchController
 			
 			// aapt resource value: 0x7f080003
 			public const int btnAutoReset = 2131230723;
+			
+			// aapt resource value: 0x7f0800ab
+			public const int btnBypass = 2131230891;
 			
 			// aapt resource value: 0x7f08008f
 			public const int btnConnect = 2131230863;
@@ -643,8 +724,20 @@ namespace TouchController
 			// aapt resource value: 0x7f08007e
 			public const int lstFile = 2131230846;
 			
+			// aapt resource value: 0x7f080091
+			public const int matrixLayout = 2131230865;
+			
 			// aapt resource value: 0x7f080048
 			public const int matrixMixer = 2131230792;
+			
+			// aapt resource value: 0x7f0800a9
+			public const int myTb_img_pic = 2131230889;
+			
+			// aapt resource value: 0x7f0800a7
+			public const int myTb_linear_auto_out = 2131230887;
+			
+			// aapt resource value: 0x7f0800a8
+			public const int myTb_txt_text = 2131230888;
 			
 			// aapt resource value: 0x7f08002d
 			public const int progressBar1 = 2131230765;
@@ -657,6 +750,15 @@ namespace TouchController
 			
 			// aapt resource value: 0x7f080045
 			public const int settingLayout = 2131230789;
+			
+			// aapt resource value: 0x7f0800aa
+			public const int slGain = 2131230890;
+			
+			// aapt resource value: 0x7f0800ac
+			public const int slPR = 2131230892;
+			
+			// aapt resource value: 0x7f0800ae
+			public const int slValue = 2131230894;
 			
 			// aapt resource value: 0x7f080000
 			public const int sliderAutoGain = 2131230720;
@@ -679,11 +781,17 @@ namespace TouchController
 			// aapt resource value: 0x7f080086
 			public const int tbxMask = 2131230854;
 			
+			// aapt resource value: 0x7f080096
+			public const int tickBar = 2131230870;
+			
 			// aapt resource value: 0x7f08002e
 			public const int tipTextView = 2131230766;
 			
 			// aapt resource value: 0x7f080030
 			public const int toolsBanner = 2131230768;
+			
+			// aapt resource value: 0x7f080098
+			public const int txtChannel = 2131230872;
 			
 			// aapt resource value: 0x7f08008e
 			public const int txtDevName = 2131230862;
@@ -706,17 +814,32 @@ namespace TouchController
 			// aapt resource value: 0x7f080079
 			public const int txtMyToggleText = 2131230841;
 			
+			// aapt resource value: 0x7f0800af
+			public const int txtProName = 2131230895;
+			
+			// aapt resource value: 0x7f0800b0
+			public const int txtProUnit = 2131230896;
+			
 			// aapt resource value: 0x7f08007b
 			public const int txtScene = 2131230843;
 			
 			// aapt resource value: 0x7f080080
 			public const int txtSetting = 2131230848;
 			
+			// aapt resource value: 0x7f080097
+			public const int txtValue = 2131230871;
+			
 			// aapt resource value: 0x7f08002a
 			public const int txtVersion = 2131230762;
 			
+			// aapt resource value: 0x7f080095
+			public const int verticalSeekBar = 2131230869;
+			
 			// aapt resource value: 0x7f080026
 			public const int view2 = 2131230758;
+			
+			// aapt resource value: 0x7f080093
+			public const int vuPannel = 2131230867;
 			
 			static Id()
 			{
@@ -730,6 +853,18 @@ namespace TouchController
 		
 		public partial class Layout
 		{
+			
+			// aapt resource value: 0x7f030015
+			public const int activity_main = 2130903061;
+			
+			// aapt resource value: 0x7f030014
+			public const int activity_start = 2130903060;
+			
+			// aapt resource value: 0x7f030019
+			public const int auto_mixer = 2130903065;
+			
+			// aapt resource value: 0x7f03001a
+			public const int auto_mixer_out = 2130903066;
 			
 			// aapt resource value: 0x7f030000
 			public const int AutoMixer = 2130903040;
@@ -761,8 +896,14 @@ namespace TouchController
 			// aapt resource value: 0x7f030009
 			public const int GainPanel = 2130903049;
 			
+			// aapt resource value: 0x7f030016
+			public const int gainpannel = 2130903062;
+			
 			// aapt resource value: 0x7f03000a
 			public const int GainSeekBar = 2130903050;
+			
+			// aapt resource value: 0x7f030017
+			public const int item_selectBox = 2130903063;
 			
 			// aapt resource value: 0x7f03000b
 			public const int LanguageList = 2130903051;
@@ -790,6 +931,15 @@ namespace TouchController
 			
 			// aapt resource value: 0x7f030013
 			public const int ToolsBanner = 2130903059;
+			
+			// aapt resource value: 0x7f03001b
+			public const int view_ctl_auto_mixer = 2130903067;
+			
+			// aapt resource value: 0x7f03001c
+			public const int view_ctl_auto_seek_bar = 2130903068;
+			
+			// aapt resource value: 0x7f030018
+			public const int ViewGainSeekBar = 2130903064;
 			
 			static Layout()
 			{

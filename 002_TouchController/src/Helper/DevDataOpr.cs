@@ -2,7 +2,6 @@ using Android.App;
 using Android.Graphics;
 using Android.OS;
 using Android.Text;
-using Android.Text.Style;
 using TouchController.Helper;
 using DevOperate;
 using DevOperate.DevOpr;

@@ -5,7 +5,6 @@ using Android.Views;
 using DevOperate;
 using System;
 using TouchController.activity;
-using TouchController.ui.adapter;
 
 namespace TouchController.Helper
 {

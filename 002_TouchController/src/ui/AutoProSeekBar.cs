@@ -8,7 +8,6 @@ using TouchController.activity;
 
 using DevOperate;
 using TouchController.Helper;
-using TouchController.widget;
 
 namespace TouchController.ui
 {

@@ -4,15 +4,11 @@ using Android.Util;
 using Android.Widget;
 using Android.Views;
 using Android.Graphics;
-using TouchControllerData;
-using TouchController.ui.adapt;
 using System.Data;
 using TouchController.activity;
 
 using DevOperate;
-using TouchController.adapter;
 using TouchController.Helper;
-using TouchController.widget;
 
 namespace TouchController.ui
 {

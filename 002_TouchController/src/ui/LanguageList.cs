@@ -3,7 +3,6 @@ using Android.Runtime;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
-using AndroidApp1;
 using Java.Lang;
 using System;
 using System.Collections.Generic;

@@ -2,21 +2,17 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using Android.Bluetooth;
 using Android.Content;
 using Android.Graphics.Drawables;
 using Android.OS;
 using Android.Runtime;
 using Android.Text;
-using Android.Text.Util;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
 
-using AndroidApp1;
 using DevOperate;
 using Java.Lang;
-using Java.Nio.Channels;
 using TouchController.Helper;
 
 namespace TouchController.ui

@@ -1,7 +1,6 @@
 using System;
 using Android.Content;
 using Android.Graphics;
-using Android.Media.TV;
 using Android.OS;
 using Android.Runtime;
 using Android.Util;
@@ -9,7 +8,6 @@ using Android.Views;
 using Android.Views.InputMethods;
 using Android.Widget;
 using DevOperate;
-using Java.Util.Regex;
 
 namespace TouchController.ui
 {

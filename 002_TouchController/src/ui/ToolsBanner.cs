@@ -5,6 +5,7 @@ using global::Android.Runtime;
 using global::Android.Views;
 using global::Android.Widget;
 using global::Android.OS;
+using global::Android.Util;
 using DevOperate;
 using System.Timers;
 using TouchController.activity;

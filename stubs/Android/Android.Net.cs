@@ -1,0 +1,74 @@
+// Stand-in for Mono.Android's Android.Net and Android.Net.Wifi: the phone is on Wi-Fi, connected, with
+// the address 127.0.0.1.
+namespace Android.Net
+{
+    public enum ConnectivityType
+    {
+        Mobile = 0,
+        Wifi = 1
+    }
+
+    public class ConnectivityManager
+    {
+        internal ConnectivityManager()
+        {
+        }
+
+        public NetworkInfo ActiveNetworkInfo
+        {
+            get { return new NetworkInfo(); }
+        }
+    }
+
+    public class NetworkInfo
+    {
+        internal NetworkInfo()
+        {
+        }
+
+        public bool IsAvailable
+        {
+            get { return true; }
+        }
+
+        public ConnectivityType Type
+        {
+            get { return ConnectivityType.Wifi; }
+        }
+    }
+}
+
+namespace Android.Net.Wifi
+{
+    public class WifiManager
+    {
+        internal WifiManager()
+        {
+        }
+
+        public bool IsWifiEnabled
+        {
+            get { return true; }
+        }
+
+        public WifiInfo ConnectionInfo
+        {
+            get { return new WifiInfo(); }
+        }
+    }
+
+    public class WifiInfo
+    {
+        internal WifiInfo()
+        {
+        }
+
+        /// <summary>
+        /// 127.0.0.1 with the first octet in the lowest byte, as Android gives it.
+        /// </summary>
+        public int IpAddress
+        {
+            get { return 127 | (0 << 8) | (0 << 16) | (1 << 24); }
+        }
+    }
+}
