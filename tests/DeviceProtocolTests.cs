@@ -92,10 +92,9 @@ namespace Tests
                 mess.PresetFlag = new byte[32];
                 dr["mess"] = mess;
                 FrameBuild.BuildFrame(dr, mess.DevName, CFunIndex.F_READ_DEVNAME, false);
-                Until(() => name != null);
+                Until(() => name != null && Saw("online g1"));
                 Assert.Equal("g1:DSP 8x8", name);
                 Assert.True(mess.Online);
-                Assert.True(Saw("online g1"));
 
                 ProGain gain = mess.GainList["In1"];
                 gain.Gain.Value = -6.5f;

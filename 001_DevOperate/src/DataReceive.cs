@@ -168,6 +168,16 @@ namespace DevOperate
             }
             if (param is ProDspVu)
                 DspVuEvents?.Invoke(guid);
+            // The views show a channel by InputNames/OutputNames, so a name read from the device
+            // goes there too.
+            ProChanel_Name_Set name = param as ProChanel_Name_Set;
+            if (name != null)
+            {
+                string key = dm.ChannelNames.First(c => c.Value == name).Key;
+                Dictionary<string, string> names = dm.InputNames.ContainsKey(key) ? dm.InputNames : dm.OutputNames;
+                if (names.ContainsKey(key))
+                    names[key] = new string(name.Chanel_Name_Set.Name).TrimEnd('\0');
+            }
         }
 
         internal static void SetOnline(string guid, bool online, bool raise)
