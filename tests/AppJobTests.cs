@@ -24,9 +24,7 @@ namespace Tests
             string screen = Searched();
             Assert.Equal(2, screen.Split('\n').Count(l => l.Contains("btnOnline") && l.Contains(" checked")));
             Assert.Equal(2, CSysMess.ProjectDt.Rows.Count);
-            Run("tap btnSearch");
-            WaitScreen("dialog");
-            screen = Searched();
+            screen = Search();
             Assert.Equal(2, CSysMess.ProjectDt.Rows.Count);
             Assert.Single(screen.Split('\n'), l => l.Contains(Tile1));
             Assert.Matches("<[12]" + Tile1, screen);
@@ -108,8 +106,7 @@ namespace Tests
             Assert.True(TileOnline(screen, Tile2));
 
             Device.Command("plug 1");
-            Run("tap btnSearch");
-            WaitScreen(s => TileOnline(s, Tile1) && !s.Contains("dialog"));
+            Assert.True(TileOnline(Search(), Tile1));
         }
 
         [Fact]

@@ -137,6 +137,16 @@ namespace Tests
             return WaitScreen(s => s.Contains(Tile1) && s.Contains(Tile2) && !s.Contains("dialog"));
         }
 
+        /// <summary>
+        /// Taps Search and waits for the search to end.
+        /// </summary>
+        protected string Search()
+        {
+            Run("tap btnSearch");
+            WaitScreen("dialog");
+            return Searched();
+        }
+
         protected static DataRow Row(string ip)
         {
             return CSysMess.ProjectDt.Select("ip='" + ip + "'")[0];
@@ -150,6 +160,7 @@ namespace Tests
             Searched();
             Run("tap \"" + Tile(Tile1) + "\"");
             WaitScreen("activity GainPannel");
+            Run("wait 100");
             return CSysMess.CurMess;
         }
 

@@ -172,8 +172,10 @@ namespace Tests
             FrameBuild.UpdateAm(dr, gain);
             FrameBuild.UpdateAm(dr, gain, false);
             Assert.Null(FrameBuild.BuildFrame(dr, null, CFunIndex.F_ReadData));
+            for (uint i = 1; i <= 2; i++)
+                FrameBuild.BuildFrame(dr, new DevOperate.DevOpr.ProPresetSave { PresetNo = i }, CFunIndex.F_PresetName, false);
             Queue<DataFrame> queue = TcpSend.DevFrameList["nolink"];
-            Assert.Equal(2, queue.Count);
+            Assert.Equal(4, queue.Count);
             byte[] data = queue.Peek().Data;
             Assert.Equal(5f, BitConverter.ToSingle(data, 10));
             Assert.Equal(FrameBuild.Checksum(data, data.Length - 1), data[data.Length - 1]);

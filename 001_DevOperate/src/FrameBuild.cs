@@ -112,8 +112,8 @@ namespace DevOperate
         }
 
         /// <summary>
-        /// Queues frame for the device of key; with unique, a frame of the same function and module
-        /// still waiting there takes the new bytes instead.
+        /// Queues frame for the device of key; with unique, a write of the same parameter still
+        /// waiting there takes the new bytes instead.
         /// </summary>
         public static void EnqueueDevFrame(string key, DataFrame frame, bool unique = true)
         {
@@ -127,7 +127,7 @@ namespace DevOperate
                     queue = new Queue<DataFrame>();
                     TcpSend.DevFrameList[key] = queue;
                 }
-                DataFrame waiting = unique ? queue.FirstOrDefault(f => f.Fun == frame.Fun && f.Index == frame.Index) : null;
+                DataFrame waiting = unique && frame.Fun == CFunIndex.F_WriteData ? queue.FirstOrDefault(f => f.Fun == frame.Fun && f.Index == frame.Index) : null;
                 if (waiting != null)
                     waiting.Data = frame.Data;
                 else

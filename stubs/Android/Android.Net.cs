@@ -1,5 +1,5 @@
 // Stand-in for Mono.Android's Android.Net and Android.Net.Wifi: the phone is on Wi-Fi, connected, with
-// the address 127.0.0.1.
+// the address 127.0.0.1 (a test may put it on another connection).
 namespace Android.Net
 {
     public enum ConnectivityType
@@ -10,20 +10,26 @@ namespace Android.Net
 
     public class ConnectivityManager
     {
+        /// <summary>
+        /// The phone's active connection: Wi-Fi unless a test puts it on another one, or on none (null).
+        /// </summary>
+        public static ConnectivityType? Connection = ConnectivityType.Wifi;
+
         internal ConnectivityManager()
         {
         }
 
         public NetworkInfo ActiveNetworkInfo
         {
-            get { return new NetworkInfo(); }
+            get { return Connection == null ? null : new NetworkInfo(Connection.Value); }
         }
     }
 
     public class NetworkInfo
     {
-        internal NetworkInfo()
+        internal NetworkInfo(ConnectivityType type)
         {
+            Type = type;
         }
 
         public bool IsAvailable
@@ -31,10 +37,7 @@ namespace Android.Net
             get { return true; }
         }
 
-        public ConnectivityType Type
-        {
-            get { return ConnectivityType.Wifi; }
-        }
+        public ConnectivityType Type { get; private set; }
     }
 }
 

@@ -477,21 +477,20 @@ namespace TouchController.Helper
                                 }
                                 continue;
                             }
-                            // With a target row, the scan ends as soon as any device is online,
-                            // not only the target.
+                            if (row != null)
+                            {
+                                if (dr["guid"].ToString() != row["guid"].ToString())
+                                {
+                                    continue;
+                                }
+                            }
+                            // With a target row, the scan ends as soon as the target is online.
                             if (row != null)
                             {
                                 if (dm.Online == true)
                                 {
                                     isreed = true;
                                     break;
-                                }
-                            }
-                            if (row != null)
-                            {
-                                if (dr["guid"].ToString() != row["guid"].ToString())
-                                {
-                                    continue;
                                 }
                             }
                             if (dm.Online == false)
