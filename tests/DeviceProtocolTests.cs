@@ -136,6 +136,33 @@ namespace Tests
         }
 
         [Fact]
+        public void ScanFindsBothDevicesThroughTheirProtocols()
+        {
+            var scan = new ScanNetWorkDev(Android.App.Application.Context);
+            var found = new Dictionary<string, NetDev>();
+            ScanNetWorkDev.NetDeviceEvents ask = d => scan.ScanStart(d.GetParaPackageFrame());
+            ScanNetWorkDev.NetDeviceEvents para = d => { lock (found) found[d.IP] = d; };
+            ScanNetWorkDev.FoundNetDeviceEvents += ask;
+            ScanNetWorkDev.GetNetDeviceParaEvents += para;
+            try
+            {
+                scan.ScanStart();
+                Until(() => { lock (found) return found.Count == 2; });
+            }
+            finally
+            {
+                ScanNetWorkDev.FoundNetDeviceEvents -= ask;
+                ScanNetWorkDev.GetNetDeviceParaEvents -= para;
+            }
+            Assert.Equal(5001, found["127.0.0.2"].PortNo);
+            Assert.Null(found["127.0.0.2"].netComm);
+            Assert.Equal(5002, found["127.0.0.3"].PortNo);
+            Assert.Equal(0x82, found["127.0.0.3"].netComm.cmd);
+            Assert.Equal("DSP 4x4", found["127.0.0.3"].DevName);
+            Assert.All(found.Values, d => Assert.Equal(NetDev.NetWorkType.TCP, d.workType));
+        }
+
+        [Fact]
         public void UnansweredOnlineTestsTakeADeviceOffline()
         {
             DataRow dr = CSysMess.ProjectDt.NewRow();
