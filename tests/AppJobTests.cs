@@ -127,6 +127,7 @@ namespace Tests
             WaitScreen("activity MainActivity");
             Run("tap btnNewDevice");
             Run("tap \"DSP 4x4\"");
+            WaitScreen("<3> DSP 4x4 - (no ip)");
             int reads = DeviceLog.Length;
             Run("tap \"<3> DSP 4x4 - (no ip)\"");
             screen = WaitScreen("activity GainPannel");

@@ -816,6 +816,9 @@ namespace TouchController.activity
         protected override void OnDestroy()
         {
             base.OnDestroy();
+            // The meters of a closed panel are polled no more; their replies would drive the
+            // read of the next device opened.
+            tmVU.Stop();
             settingLayout.Destroy();
             TcpSend.DevOffLine -= DataReceive_OnLineState;
             DataReceive.OnLineState -= DataReceive_OnLineState;
