@@ -163,6 +163,42 @@ namespace Tests
         }
 
         [Fact]
+        public void ReceiverSkipsNoiseAndBadFrames()
+        {
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Parse("127.0.0.6"), 5006);
+            listener.Start();
+            DataRow dr = CSysMess.ProjectDt.NewRow();
+            dr["guid"] = "noisy";
+            dr["ip"] = "127.0.0.6";
+            dr["mess"] = new DevMess();
+            CSysMess.ProjectDt.Rows.Add(dr);
+            var names = new List<string>();
+            DataReceive.ReadNameEvents named = (k, n) => { lock (names) names.Add(n.ToString()); };
+            DataReceive.ReadNameEvent += named;
+            try
+            {
+                Assert.True(TcpSend.ConnectTCP("127.0.0.6", 5006));
+                using (var peer = listener.AcceptTcpClient())
+                {
+                    byte[] Name(string text) => FrameBuild.BuildFrame(dr, new ProDevName { DevName = text.PadRight(16, '\0').ToCharArray() }, CFunIndex.F_ReadDevName).Data;
+                    byte[] bad = Name("Bad");
+                    bad[bad.Length - 1]++;
+                    byte[] stream = new byte[] { 1, 2, 3 }.Concat(bad).Concat(Name("Good")).ToArray();
+                    peer.GetStream().Write(stream, 0, stream.Length);
+                    Until(() => { lock (names) return names.Count > 0; });
+                    Thread.Sleep(100);
+                    Assert.Equal(new[] { "Good" }, names);
+                }
+            }
+            finally
+            {
+                DataReceive.ReadNameEvent -= named;
+                TcpSend.CloseTCP("127.0.0.6");
+                listener.Stop();
+            }
+        }
+
+        [Fact]
         public void UnansweredOnlineTestsTakeADeviceOffline()
         {
             DataRow dr = CSysMess.ProjectDt.NewRow();

@@ -1,18 +1,13 @@
-using System;
 using Android.Content;
-using Android.Graphics;
 using Android.Util;
-using Android.Views;
 
 namespace TouchController.ui
 {
     /// <summary>
     /// Tick strip beside a fader; the fader draws the ticks when OnDraw raises DrawEvent.
     /// </summary>
-    public class TickBar : View
+    public class TickBar : MyView
     {
-        public event Action<Canvas> DrawEvent;
-
         public TickBar(Context context) : base(context)
         {
         }
@@ -23,15 +18,6 @@ namespace TouchController.ui
 
         public TickBar(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr)
         {
-        }
-
-        protected override void OnDraw(Canvas canvas)
-        {
-            base.OnDraw(canvas);
-            if (DrawEvent != null)
-            {
-                DrawEvent(canvas);
-            }
         }
     }
 }
