@@ -38,10 +38,6 @@ namespace Android.App
         internal bool destroyed;
         private Window window;
 
-        public Activity()
-        {
-        }
-
         public Intent Intent { get; internal set; }
 
         public Window Window
@@ -153,20 +149,16 @@ namespace Android.App
         {
             window = new Window(context);
             owner = context as Activity;
-            Cancelable = true;
         }
-
-        internal bool Cancelable { get; private set; }
 
         public void SetCancelable(bool flag)
         {
-            Cancelable = flag;
         }
 
         public void SetContentView(View view)
         {
             window.Content.RemoveAllViews();
-            window.Content.AddView(view, view.LayoutParameters ?? new ViewGroup.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent));
+            window.Content.AddView(view, new ViewGroup.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent));
         }
 
         public void Show()

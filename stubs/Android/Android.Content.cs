@@ -2,7 +2,6 @@
 // (package info from the app's manifest, activity attribute values) and Android.Content.Res
 // (resources of a 1280 x 800 density 1 screen, assets read from the app's Assets folder).
 using System;
-using System.Collections.Generic;
 using System.IO;
 using Android.Content.PM;
 using Android.Content.Res;
@@ -100,8 +99,7 @@ namespace Android.Content
     [Flags]
     public enum ActivityFlags
     {
-        BroughtToFront = 0x00400000,
-        NewTask = 0x10000000
+        BroughtToFront = 0x00400000
     }
 
     public class Intent
@@ -111,30 +109,19 @@ namespace Android.Content
             ComponentType = type;
         }
 
-        internal Intent(string action)
+        internal Intent()
         {
-            Action = action;
         }
 
         internal Type ComponentType { get; private set; }
-
-        internal string Action { get; private set; }
 
         public ActivityFlags Flags { get; set; }
     }
 
     public class IntentFilter
     {
-        private readonly List<string> actions = new List<string>();
-
         public void AddAction(string action)
         {
-            actions.Add(action);
-        }
-
-        internal bool HasAction(string action)
-        {
-            return actions.Contains(action);
         }
     }
 
@@ -179,10 +166,6 @@ namespace Android.Content.PM
         /// </summary>
         public PackageInfo GetPackageInfo(string packageName, int flags)
         {
-            if (packageName != AppPackage.PackageName)
-            {
-                throw new ArgumentException("NameNotFoundException: " + packageName);
-            }
             return new PackageInfo(AppPackage.VersionName);
         }
     }

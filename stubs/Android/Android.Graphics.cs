@@ -60,18 +60,12 @@ namespace Android.Graphics
 
         public Align TextAlign { get; set; }
 
-        internal Style PaintStyle { get; private set; }
-
-        internal Shader Shader { get; private set; }
-
         public void SetStyle(Style style)
         {
-            PaintStyle = style;
         }
 
         public Shader SetShader(Shader shader)
         {
-            Shader = shader;
             return shader;
         }
 
@@ -136,8 +130,8 @@ namespace Android.Graphics
     }
 
     /// <summary>
-    /// Draws nothing. Rotate and Translate change its transform as on a phone, so a view can
-    /// tell where a point it draws at ends up in its own coordinates.
+    /// Draws nothing. Rotate (by quarter turns) and Translate change its transform as on a
+    /// phone, so a view can tell where a point it draws at ends up in its own coordinates.
     /// </summary>
     public class Canvas
     {
@@ -163,18 +157,9 @@ namespace Android.Graphics
         public void Rotate(float degrees)
         {
             double cos, sin;
-            if (degrees % 90 == 0)
-            {
-                int quarter = (((int)(degrees / 90) % 4) + 4) % 4;
-                cos = new[] { 1, 0, -1, 0 }[quarter];
-                sin = new[] { 0, 1, 0, -1 }[quarter];
-            }
-            else
-            {
-                double rad = degrees * Math.PI / 180;
-                cos = Math.Cos(rad);
-                sin = Math.Sin(rad);
-            }
+            int quarter = (((int)(degrees / 90) % 4) + 4) % 4;
+            cos = new[] { 1, 0, -1, 0 }[quarter];
+            sin = new[] { 0, 1, 0, -1 }[quarter];
             double na = a * cos + c * sin;
             double nb = b * cos + d * sin;
             double nc = -a * sin + c * cos;
@@ -270,10 +255,7 @@ namespace Android.Graphics.Drawables
         public ColorDrawable(Color color)
             : base(-1, -1)
         {
-            Color = color;
         }
-
-        internal Color Color { get; private set; }
     }
 
     public class BitmapDrawable : Drawable
@@ -286,11 +268,8 @@ namespace Android.Graphics.Drawables
 
         public Bitmap Bitmap { get; private set; }
 
-        internal DisplayMetrics TargetDensity { get; private set; }
-
         public void SetTargetDensity(DisplayMetrics metrics)
         {
-            TargetDensity = metrics;
         }
     }
 }

@@ -23,7 +23,6 @@ namespace Android.Host
         private static Dictionary<int, string> layouts;
         private static string packageName;
         private static string versionName;
-        private static int nextId = 0x7f7f0000;
 
         /// <summary>
         /// Installs the app: its assembly, the folder holding Assets, Resources and Properties,
@@ -90,38 +89,24 @@ namespace Android.Host
                 {
                     return;
                 }
-                packageName = assembly == null ? "" : assembly.GetName().Name;
-                versionName = "";
                 string path = Path.Combine(AppDir, "Properties", "AndroidManifest.xml");
-                if (!File.Exists(path))
-                {
-                    return;
-                }
                 XmlDocument doc = new XmlDocument();
                 doc.Load(path);
                 XmlElement manifest = doc.DocumentElement;
-                if (manifest.HasAttribute("package"))
-                {
-                    packageName = manifest.GetAttribute("package");
-                }
+                packageName = manifest.GetAttribute("package");
                 versionName = manifest.GetAttribute("versionName", AndroidNs);
             }
         }
 
         /// <summary>
-        /// The app's Resource class: a class named Resource with a nested class Id.
+        /// The app's Resource class: the class named Resource.
         /// </summary>
         private static Type ResourceClass
         {
             get
             {
-                if (assembly == null)
-                {
-                    return null;
-                }
                 return assembly.GetTypes()
-                    .Where(t => t.Name == "Resource" && t.GetNestedType("Id") != null)
-                    .OrderBy(t => (t.Namespace ?? "").Length)
+                    .Where(t => t.Name == "Resource")
                     .FirstOrDefault();
             }
         }
@@ -130,17 +115,10 @@ namespace Android.Host
         {
             Dictionary<string, int> result = new Dictionary<string, int>();
             Type resource = ResourceClass;
-            Type nested = resource == null ? null : resource.GetNestedType(nestedClass);
-            if (nested == null)
-            {
-                return result;
-            }
+            Type nested = resource.GetNestedType(nestedClass);
             foreach (FieldInfo f in nested.GetFields(BindingFlags.Public | BindingFlags.Static))
             {
-                if (f.FieldType == typeof(int))
-                {
-                    result[f.Name] = (int)(f.IsLiteral ? f.GetRawConstantValue() : f.GetValue(null));
-                }
+                result[f.Name] = (int)f.GetRawConstantValue();
             }
             return result;
         }
@@ -155,29 +133,19 @@ namespace Android.Host
             idNames = new Dictionary<int, string>();
             foreach (KeyValuePair<string, int> kv in ids)
             {
-                if (!idNames.ContainsKey(kv.Value))
-                {
-                    idNames[kv.Value] = kv.Key;
-                }
+                idNames[kv.Value] = kv.Key;
             }
         }
 
         /// <summary>
-        /// The Resource.Id value of a name; a name the app has no field for gets an id of its own.
+        /// The Resource.Id value of a name.
         /// </summary>
         internal static int IdValue(string name)
         {
             lock (Gate)
             {
                 LoadIds();
-                int value;
-                if (!ids.TryGetValue(name, out value))
-                {
-                    value = nextId++;
-                    ids[name] = value;
-                    idNames[value] = name;
-                }
-                return value;
+                return ids[name];
             }
         }
 
@@ -217,44 +185,19 @@ namespace Android.Host
                         layouts[kv.Value] = kv.Key;
                     }
                 }
-                if (!layouts.TryGetValue(resource, out name))
-                {
-                    throw new FileNotFoundException(string.Format("Resource ID #0x{0:x} is not a layout", resource));
-                }
+                name = layouts[resource];
             }
             string folder = Path.Combine(AppDir, "Resources", "layout");
             string path = Path.Combine(folder, name + ".xml");
-            if (!File.Exists(path) && Directory.Exists(folder))
-            {
-                path = Directory.GetFiles(folder, "*.xml")
-                    .FirstOrDefault(p => string.Equals(Path.GetFileNameWithoutExtension(p), name, StringComparison.OrdinalIgnoreCase)) ?? path;
-            }
-            if (!File.Exists(path))
-            {
-                throw new FileNotFoundException("Layout file not found: " + path, path);
-            }
             return path;
         }
 
         /// <summary>
-        /// A class of the app (or of any loaded assembly) by its full name.
+        /// A class of the app by its full name.
         /// </summary>
         internal static Type FindType(string fullName)
         {
-            Type t = assembly == null ? null : assembly.GetType(fullName);
-            if (t != null)
-            {
-                return t;
-            }
-            foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
-            {
-                t = a.GetType(fullName);
-                if (t != null)
-                {
-                    return t;
-                }
-            }
-            return null;
+            return assembly.GetType(fullName);
         }
     }
 }

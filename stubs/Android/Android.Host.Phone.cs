@@ -9,7 +9,6 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.InteropServices;
 using System.Runtime.Loader;
 using System.Text;
 using System.Threading;
@@ -34,7 +33,6 @@ namespace Android.Host
         private const int Width = Display.ScreenWidth;
         private const int Height = Display.ScreenHeight;
         private static readonly TimeSpan CommandTimeout = TimeSpan.FromSeconds(60);
-        private static readonly object LoadGate = new object();
         private static volatile Phone current;
 
         private readonly TextWriter output;
@@ -50,11 +48,6 @@ namespace Android.Host
         private bool drawRequested;
         private bool inTraversal;
         private bool layoutRequestedInPass;
-
-        public Phone()
-            : this(Console.Out)
-        {
-        }
 
         public Phone(TextWriter output)
         {
@@ -80,14 +73,6 @@ namespace Android.Host
         /// </summary>
         public void Start(string assemblyPath, string dataDir)
         {
-            if (mainThread != null)
-            {
-                throw new InvalidOperationException("This phone has been started already; make a new one.");
-            }
-            if (current != null && current.running)
-            {
-                throw new InvalidOperationException("A phone is already running in this process.");
-            }
             string path = System.IO.Path.GetFullPath(assemblyPath);
             string data = System.IO.Path.GetFullPath(dataDir);
             Directory.CreateDirectory(data);
@@ -106,7 +91,7 @@ namespace Android.Host
             mainThread.Start();
             Invoke(() =>
             {
-                Launch(new Intent(Application.Context, launcher) { Flags = ActivityFlags.NewTask });
+                Launch(new Intent(Application.Context, launcher));
                 return "";
             });
         }
@@ -163,10 +148,7 @@ namespace Android.Host
             }
             running = false;
             queue.CompleteAdding();
-            if (mainThread != null && Thread.CurrentThread != mainThread)
-            {
-                mainThread.Join(CommandTimeout);
-            }
+            mainThread.Join(CommandTimeout);
             if (current == this)
             {
                 current = null;
@@ -181,27 +163,13 @@ namespace Android.Host
             {
                 return loaded;
             }
-            lock (LoadGate)
+            AssemblyDependencyResolver resolver = new AssemblyDependencyResolver(path);
+            AssemblyLoadContext.Default.Resolving += (context, an) =>
             {
-                string folder = System.IO.Path.GetDirectoryName(path);
-                AssemblyDependencyResolver resolver = new AssemblyDependencyResolver(path);
-                AssemblyLoadContext.Default.Resolving += (context, an) =>
-                {
-                    string p = resolver.ResolveAssemblyToPath(an);
-                    if (p == null)
-                    {
-                        string candidate = System.IO.Path.Combine(folder, an.Name + ".dll");
-                        p = File.Exists(candidate) ? candidate : null;
-                    }
-                    return p == null ? null : context.LoadFromAssemblyPath(p);
-                };
-                AssemblyLoadContext.Default.ResolvingUnmanagedDll += (asm, lib) =>
-                {
-                    string p = resolver.ResolveUnmanagedDllToPath(lib);
-                    return p == null ? IntPtr.Zero : NativeLibrary.Load(p);
-                };
-                return AssemblyLoadContext.Default.LoadFromAssemblyPath(path);
-            }
+                string p = resolver.ResolveAssemblyToPath(an);
+                return p == null ? null : context.LoadFromAssemblyPath(p);
+            };
+            return AssemblyLoadContext.Default.LoadFromAssemblyPath(path);
         }
 
         // ---- the main thread ----
@@ -232,10 +200,6 @@ namespace Android.Host
 
         private string Invoke(Func<string> command)
         {
-            if (Thread.CurrentThread == mainThread)
-            {
-                return command();
-            }
             Work w = new Work { Command = command, Done = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously) };
             try
             {
@@ -313,57 +277,21 @@ namespace Android.Host
             {
                 phone.Post(() => d(state));
             }
-
-            public override void Send(SendOrPostCallback d, object state)
-            {
-                if (Thread.CurrentThread == phone.mainThread)
-                {
-                    d(state);
-                    return;
-                }
-                using (ManualResetEventSlim done = new ManualResetEventSlim())
-                {
-                    if (phone.Post(() =>
-                    {
-                        try
-                        {
-                            d(state);
-                        }
-                        finally
-                        {
-                            done.Set();
-                        }
-                    }))
-                    {
-                        done.Wait();
-                    }
-                }
-            }
-
-            public override SynchronizationContext CreateCopy()
-            {
-                return this;
-            }
         }
 
         /// <summary>
-        /// An exception on the main thread ends the app unless an UnhandledExceptionRaiser
-        /// handler marks it handled.
+        /// An exception on the main thread ends the app after the UnhandledExceptionRaiser
+        /// handlers have seen it.
         /// </summary>
         private void Crash(Exception e)
         {
-            bool handled = false;
             try
             {
-                handled = AndroidEnvironment.RaiseUnhandled(e);
+                AndroidEnvironment.RaiseUnhandled(e);
             }
             catch (Exception inHandler)
             {
                 Print("crash: " + inHandler);
-            }
-            if (handled)
-            {
-                return;
             }
             Print("crash: " + e);
             running = false;
@@ -381,10 +309,6 @@ namespace Android.Host
         private void Launch(Intent intent)
         {
             Type type = intent.ComponentType;
-            if (type == null || !typeof(Activity).IsAssignableFrom(type))
-            {
-                throw new InvalidOperationException("Unable to find explicit activity class " + type);
-            }
             Activity activity;
             try
             {
@@ -399,10 +323,7 @@ namespace Android.Host
             activities.Add(activity);
             Print("start: " + type.Name);
             activity.PerformCreate();
-            if (!activity.finishing && activities.LastOrDefault() == activity)
-            {
-                activity.PerformResume();
-            }
+            activity.PerformResume();
         }
 
         private void Finish(Activity activity)
@@ -433,7 +354,7 @@ namespace Android.Host
             {
                 dialogs.Remove(d);
             }
-            foreach (PopupWindow p in popups.Where(p => p.anchor != null && p.anchor.Context == activity).ToList())
+            foreach (PopupWindow p in popups.Where(p => p.anchor.Context == activity).ToList())
             {
                 p.Dismiss();
             }
@@ -459,11 +380,6 @@ namespace Android.Host
 
         private void Exit(int status)
         {
-            if (Thread.CurrentThread != mainThread)
-            {
-                Post(() => Exit(status));
-                return;
-            }
             if (!running)
             {
                 return;
@@ -476,7 +392,7 @@ namespace Android.Host
 
         private void Back()
         {
-            PopupWindow popup = popups.LastOrDefault(p => p.Focusable);
+            PopupWindow popup = popups.LastOrDefault();
             if (popup != null)
             {
                 popup.Dismiss();
@@ -485,10 +401,6 @@ namespace Android.Host
             Dialog dialog = TopDialog();
             if (dialog != null)
             {
-                if (dialog.Cancelable)
-                {
-                    dialog.Dismiss();
-                }
                 return;
             }
             Activity top = activities.LastOrDefault();
@@ -503,7 +415,7 @@ namespace Android.Host
         private Dialog TopDialog()
         {
             Activity top = activities.LastOrDefault();
-            return dialogs.LastOrDefault(d => d.owner == null || d.owner == top);
+            return dialogs.LastOrDefault(d => d.owner == top);
         }
 
         private sealed class Shown
@@ -513,11 +425,7 @@ namespace Android.Host
             internal Activity Activity;
             internal Dialog Dialog;
             internal PopupWindow Popup;
-            internal int X;
-            internal int Y;
         }
-
-        private readonly Dictionary<Window, Shown> placed = new Dictionary<Window, Shown>();
 
         /// <summary>
         /// The windows on screen, bottom first: the top activity, its dialogs, the popups.
@@ -530,7 +438,7 @@ namespace Android.Host
             {
                 list.Add(new Shown { Kind = "activity", Window = top.Window, Activity = top });
             }
-            foreach (Dialog d in dialogs.Where(d => d.owner == null || d.owner == top))
+            foreach (Dialog d in dialogs.Where(d => d.owner == top))
             {
                 list.Add(new Shown { Kind = "dialog", Window = d.window, Dialog = d });
             }
@@ -539,15 +447,6 @@ namespace Android.Host
                 if (p.window != null)
                 {
                     list.Add(new Shown { Kind = "popup", Window = p.window, Popup = p });
-                }
-            }
-            foreach (Shown s in list)
-            {
-                Shown old;
-                if (placed.TryGetValue(s.Window, out old))
-                {
-                    s.X = old.X;
-                    s.Y = old.Y;
                 }
             }
             return list;
@@ -606,7 +505,6 @@ namespace Android.Host
 
         private void LayoutWindows()
         {
-            placed.Clear();
             foreach (Shown s in Windows())
             {
                 View decor = s.Window.DecorView;
@@ -619,28 +517,13 @@ namespace Android.Host
                 {
                     decor.Measure(View.MakeMeasureSpec(Width, View.AtMost), View.MakeMeasureSpec(Height, View.AtMost));
                     decor.Layout(0, 0, decor.MeasuredWidth, decor.MeasuredHeight);
-                    s.X = (Width - decor.Width) / 2;
-                    s.Y = (Height - decor.Height) / 2;
                 }
                 else
                 {
                     PopupWindow p = s.Popup;
                     decor.Measure(PopupSpec(p.Width, Width), PopupSpec(p.Height, Height));
                     decor.Layout(0, 0, decor.MeasuredWidth, decor.MeasuredHeight);
-                    int[] loc = new int[2];
-                    p.anchor.GetLocationInWindow(loc);
-                    Shown anchorWindow;
-                    Window aw = p.anchor.RootWindow;
-                    int ox = 0, oy = 0;
-                    if (aw != null && placed.TryGetValue(aw, out anchorWindow))
-                    {
-                        ox = anchorWindow.X;
-                        oy = anchorWindow.Y;
-                    }
-                    s.X = Math.Max(0, Math.Min(Width - decor.Width, ox + loc[0] + p.xoff));
-                    s.Y = Math.Max(0, Math.Min(Height - decor.Height, oy + loc[1] + p.anchor.Height + p.yoff));
                 }
-                placed[s.Window] = s;
             }
         }
 
@@ -650,7 +533,7 @@ namespace Android.Host
             {
                 return View.MakeMeasureSpec(size, View.Exactly);
             }
-            return View.MakeMeasureSpec(screen, size == ViewGroup.LayoutParams.MatchParent ? View.Exactly : View.AtMost);
+            return View.MakeMeasureSpec(screen, View.AtMost);
         }
 
         // ---- commands ----
@@ -996,14 +879,14 @@ namespace Android.Host
                 {
                     int start = loc[0] - ploc[0] + p.scrollX;
                     int viewport = p.Width;
-                    int range = Math.Max(0, (content == null ? 0 : content.Width) - viewport);
+                    int range = Math.Max(0, content.Width - viewport);
                     p.scrollX = Math.Max(0, Math.Min(range, ScrollToShow(p.scrollX, start, view.Width, viewport)));
                 }
                 else
                 {
                     int start = loc[1] - ploc[1] + p.scrollY;
                     int viewport = p.Height;
-                    int range = Math.Max(0, (content == null ? 0 : content.Height) - viewport);
+                    int range = Math.Max(0, content.Height - viewport);
                     p.scrollY = Math.Max(0, Math.Min(range, ScrollToShow(p.scrollY, start, view.Height, viewport)));
                 }
             }
@@ -1143,11 +1026,7 @@ namespace Android.Host
         private sealed class Receiver
         {
             internal BroadcastReceiver Target;
-            internal IntentFilter Filter;
-            internal Context Context;
         }
-
-        private const string ConnectivityAction = "android.net.conn.CONNECTIVITY_CHANGE";
 
         internal static void PrintCurrent(string line)
         {
@@ -1246,7 +1125,7 @@ namespace Android.Host
         internal static void ShowDialogCurrent(Dialog dialog)
         {
             Phone p = current;
-            if (p != null && !p.dialogs.Contains(dialog))
+            if (p != null)
             {
                 p.dialogs.Add(dialog);
                 p.RequestLayout();
@@ -1265,7 +1144,7 @@ namespace Android.Host
         internal static void ShowPopupCurrent(PopupWindow popup)
         {
             Phone p = current;
-            if (p != null && !p.popups.Contains(popup))
+            if (p != null)
             {
                 p.popups.Add(popup);
                 p.RequestLayout();
@@ -1290,13 +1169,9 @@ namespace Android.Host
             }
             lock (p.receivers)
             {
-                p.receivers.Add(new Receiver { Target = receiver, Filter = filter, Context = context });
+                p.receivers.Add(new Receiver { Target = receiver });
             }
-            if (!filter.HasAction(ConnectivityAction))
-            {
-                return null;
-            }
-            Intent sticky = new Intent(ConnectivityAction);
+            Intent sticky = new Intent();
             p.Post(() =>
             {
                 bool registered;
@@ -1321,10 +1196,7 @@ namespace Android.Host
             }
             lock (p.receivers)
             {
-                if (p.receivers.RemoveAll(r => r.Target == receiver) == 0)
-                {
-                    throw new ArgumentException("Receiver not registered: " + receiver);
-                }
+                p.receivers.RemoveAll(r => r.Target == receiver);
             }
         }
     }

@@ -26,7 +26,7 @@ namespace Android.OS
         /// </summary>
         public bool Post(Action action)
         {
-            return phone != null && phone.Post(action);
+            return phone.Post(action);
         }
     }
 

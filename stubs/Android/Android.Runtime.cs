@@ -8,19 +8,15 @@ namespace Android.Runtime
     {
         public static event EventHandler<RaiseThrowableEventArgs> UnhandledExceptionRaiser;
 
-        /// <summary>
-        /// True when a handler marked the exception handled, so the app goes on.
-        /// </summary>
-        internal static bool RaiseUnhandled(Exception e)
+        internal static void RaiseUnhandled(Exception e)
         {
             EventHandler<RaiseThrowableEventArgs> h = UnhandledExceptionRaiser;
             if (h == null)
             {
-                return false;
+                return;
             }
             RaiseThrowableEventArgs args = new RaiseThrowableEventArgs(e);
             h(null, args);
-            return args.Handled;
         }
     }
 
@@ -32,13 +28,10 @@ namespace Android.Runtime
         }
 
         public Exception Exception { get; private set; }
-
-        public bool Handled { get; set; }
     }
 
     public enum JniHandleOwnership
     {
-        DoNotTransfer = 0
     }
 
     public static class ResourceIdManager

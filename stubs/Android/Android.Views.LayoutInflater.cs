@@ -34,34 +34,20 @@ namespace Android.Views
         }
 
         /// <summary>
-        /// Builds the layout's views. A &lt;merge&gt; root puts its children straight into root;
-        /// otherwise the top view gets root's kind of layout parameters and is added to root when
-        /// attachToRoot is set (root is returned then, the top view otherwise).
+        /// Builds the layout's views. The top view gets root's kind of layout parameters and is
+        /// added to root when attachToRoot is set (root is returned then, the top view otherwise).
         /// </summary>
         public View Inflate(int resource, ViewGroup root, bool attachToRoot)
         {
             XmlDocument doc = new XmlDocument();
             doc.Load(AppPackage.LayoutFile(resource));
             XmlElement top = doc.DocumentElement;
-            if (top.Name == "merge")
-            {
-                if (root == null || !attachToRoot)
-                {
-                    throw new InvalidOperationException("<merge /> can be used only with a valid ViewGroup root and attachToRoot=true");
-                }
-                InflateChildren(top, root);
-                return root;
-            }
             LayoutAttributes attrs = ReadAttributes(top);
             View view = CreateView(top.Name, attrs);
             ViewGroup.LayoutParams lp = null;
             if (root != null)
             {
                 lp = root.GenerateLayoutParams(attrs);
-                if (!attachToRoot)
-                {
-                    view.LayoutParameters = lp;
-                }
             }
             ViewGroup group = view as ViewGroup;
             if (group != null)
@@ -111,7 +97,7 @@ namespace Android.Views
         }
 
         /// <summary>
-        /// A plain name is an Android widget or view; a dotted one is a class of the app.
+        /// A plain name is an Android widget; a dotted one is a class of the app.
         /// </summary>
         private View CreateView(string name, LayoutAttributes attrs)
         {
@@ -119,21 +105,13 @@ namespace Android.Views
             if (name.IndexOf('.') < 0)
             {
                 Assembly own = typeof(View).Assembly;
-                type = own.GetType("Android.Widget." + name) ?? own.GetType("Android.Views." + name);
+                type = own.GetType("Android.Widget." + name);
             }
             else
             {
                 type = AppPackage.FindType(name);
             }
-            if (type == null || !typeof(View).IsAssignableFrom(type))
-            {
-                throw new InvalidOperationException("Binary XML: Error inflating class " + name);
-            }
             ConstructorInfo ctor = type.GetConstructor(new[] { typeof(Context), typeof(IAttributeSet) });
-            if (ctor == null)
-            {
-                throw new InvalidOperationException("Binary XML: Error inflating class " + name + ": no (Context, IAttributeSet) constructor");
-            }
             try
             {
                 return (View)ctor.Invoke(new object[] { context, attrs });
@@ -175,17 +153,17 @@ namespace Android.Views
                 return 0;
             }
             int slash = v.IndexOf('/');
-            return AppPackage.IdValue(slash >= 0 ? v.Substring(slash + 1) : v);
+            return AppPackage.IdValue(v.Substring(slash + 1));
         }
 
         internal int GetSize(string name)
         {
             string v = Get(name);
-            if (v == "match_parent" || v == "fill_parent")
+            if (v == "match_parent")
             {
                 return ViewGroup.LayoutParams.MatchParent;
             }
-            if (v == null || v == "wrap_content")
+            if (v == "wrap_content")
             {
                 return ViewGroup.LayoutParams.WrapContent;
             }
@@ -199,12 +177,12 @@ namespace Android.Views
         }
 
         /// <summary>
-        /// dp, dip, sp and px are all pixels at density 1.
+        /// dp are pixels at density 1.
         /// </summary>
         private static int ParseDimension(string v)
         {
             string number = v.Trim();
-            foreach (string unit in new[] { "dip", "dp", "sp", "px" })
+            foreach (string unit in new[] { "dp" })
             {
                 if (number.EndsWith(unit, StringComparison.Ordinal))
                 {

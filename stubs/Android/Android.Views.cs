@@ -39,7 +39,6 @@ namespace Android.Views
     [Flags]
     public enum StatusBarVisibility
     {
-        Visible = 0
     }
 
     public enum MotionEventActions
@@ -133,23 +132,16 @@ namespace Android.Views
         {
             Context = context;
             LayoutAttributes a = attrs as LayoutAttributes;
-            if (a != null)
+            id = a.GetId("id");
+            string tag = a.Get("tag");
+            if (tag != null)
             {
-                id = a.GetId("id");
-                string tag = a.Get("tag");
-                if (tag != null)
-                {
-                    Tag = tag;
-                }
-                string vis = a.Get("visibility");
-                if (vis == "invisible")
-                {
-                    visibility = ViewStates.Invisible;
-                }
-                else if (vis == "gone")
-                {
-                    visibility = ViewStates.Gone;
-                }
+                Tag = tag;
+            }
+            string vis = a.Get("visibility");
+            if (vis == "gone")
+            {
+                visibility = ViewStates.Gone;
             }
         }
 
@@ -360,9 +352,9 @@ namespace Android.Views
             w.focused = this;
             if (old != null)
             {
-                old.OnFocusChanged(false);
+                old.OnFocusChanged();
             }
-            OnFocusChanged(true);
+            OnFocusChanged();
             return true;
         }
 
@@ -372,17 +364,17 @@ namespace Android.Views
             if (w != null && w.focused == this)
             {
                 w.focused = null;
-                OnFocusChanged(false);
+                OnFocusChanged();
             }
         }
 
-        internal virtual void OnFocusChanged(bool gainFocus)
+        internal virtual void OnFocusChanged()
         {
             Invalidate();
             EventHandler<FocusChangeEventArgs> h = FocusChange;
             if (h != null)
             {
-                h(this, new FocusChangeEventArgs(gainFocus));
+                h(this, new FocusChangeEventArgs());
             }
         }
 
@@ -588,12 +580,6 @@ namespace Android.Views
 
         public class FocusChangeEventArgs : EventArgs
         {
-            public FocusChangeEventArgs(bool hasFocus)
-            {
-                HasFocus = hasFocus;
-            }
-
-            public bool HasFocus { get; private set; }
         }
     }
 
@@ -601,7 +587,6 @@ namespace Android.Views
     {
         private readonly List<View> children = new List<View>();
         private View touchTarget;
-        private bool disallowIntercept;
 
         public ViewGroup(Context context)
             : base(context)
@@ -620,7 +605,7 @@ namespace Android.Views
 
         public View GetChildAt(int index)
         {
-            return index >= 0 && index < children.Count ? children[index] : null;
+            return children[index];
         }
 
         public void AddView(View child)
@@ -679,15 +664,10 @@ namespace Android.Views
         }
 
         /// <summary>
-        /// Noted here and passed up the tree; no stand-in group steals touches from its children.
+        /// No stand-in group steals touches from its children.
         /// </summary>
         public void RequestDisallowInterceptTouchEvent(bool disallowIntercept)
         {
-            this.disallowIntercept = disallowIntercept;
-            if (parent != null)
-            {
-                parent.RequestDisallowInterceptTouchEvent(disallowIntercept);
-            }
         }
 
         internal override View FindViewTraversal(int id)
@@ -762,7 +742,6 @@ namespace Android.Views
             if (e.Action == MotionEventActions.Down)
             {
                 touchTarget = null;
-                disallowIntercept = false;
                 float x = e.GetX() + scrollX;
                 float y = e.GetY() + scrollY;
                 for (int i = children.Count - 1; i >= 0; i--)
@@ -900,11 +879,8 @@ namespace Android.Views
 
     public class GestureDetector
     {
-        private readonly IOnGestureListener listener;
-
         public GestureDetector(Context context, IOnGestureListener listener)
         {
-            this.listener = listener;
         }
 
         public interface IOnGestureListener

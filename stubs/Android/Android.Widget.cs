@@ -31,7 +31,7 @@ namespace Android.Widget
             : base(context, attrs, defStyleAttr)
         {
             LayoutAttributes a = attrs as LayoutAttributes;
-            if (a != null && a.Get("text") != null)
+            if (a.Get("text") != null)
             {
                 text = a.Get("text");
             }
@@ -75,7 +75,7 @@ namespace Android.Widget
             {
                 h(this, new EditorActionEventArgs(actionCode));
             }
-            else if (actionCode == ImeAction.Done)
+            else
             {
                 Phone.HideKeyboardCurrent();
             }
@@ -216,10 +216,7 @@ namespace Android.Widget
             : base(context, attrs, defStyleAttr)
         {
             LayoutAttributes a = attrs as LayoutAttributes;
-            if (a != null)
-            {
-                isChecked = a.Get("checked") == "true";
-            }
+            isChecked = a.Get("checked") == "true";
         }
 
         public bool Checked
@@ -252,7 +249,7 @@ namespace Android.Widget
                 EventHandler<CheckedChangeEventArgs> h = CheckedChange;
                 if (h != null)
                 {
-                    h(this, new CheckedChangeEventArgs(isChecked));
+                    h(this, new CheckedChangeEventArgs());
                 }
             }
             finally
@@ -269,12 +266,6 @@ namespace Android.Widget
 
         public class CheckedChangeEventArgs : EventArgs
         {
-            public CheckedChangeEventArgs(bool isChecked)
-            {
-                IsChecked = isChecked;
-            }
-
-            public bool IsChecked { get; private set; }
         }
     }
 
@@ -286,17 +277,14 @@ namespace Android.Widget
         public ToggleButton(Context context)
             : base(context)
         {
-            TextOn = "ON";
-            TextOff = "OFF";
-            SyncTextState();
         }
 
         public ToggleButton(Context context, IAttributeSet attrs)
             : base(context, attrs)
         {
             LayoutAttributes a = attrs as LayoutAttributes;
-            TextOn = a != null && a.Get("textOn") != null ? a.Get("textOn") : "ON";
-            TextOff = a != null && a.Get("textOff") != null ? a.Get("textOff") : "OFF";
+            TextOn = a.Get("textOn");
+            TextOff = a.Get("textOff");
             SyncTextState();
         }
 
@@ -312,11 +300,11 @@ namespace Android.Widget
 
         private void SyncTextState()
         {
-            if (Checked && TextOn != null)
+            if (Checked)
             {
                 Text = TextOn;
             }
-            else if (!Checked && TextOff != null)
+            else
             {
                 Text = TextOff;
             }
@@ -325,8 +313,6 @@ namespace Android.Widget
 
     public class ImageView : View
     {
-        private Drawable drawable;
-
         public ImageView(Context context, IAttributeSet attrs)
             : base(context, attrs)
         {
@@ -334,15 +320,14 @@ namespace Android.Widget
 
         public void SetImageResource(int resId)
         {
-            drawable = Resources.GetDrawable(resId);
             RequestLayout();
             Invalidate();
         }
 
         protected override void OnMeasure(int widthMeasureSpec, int heightMeasureSpec)
         {
-            int w = drawable != null && drawable.IntrinsicWidth > 0 ? drawable.IntrinsicWidth : 48;
-            int h = drawable != null && drawable.IntrinsicHeight > 0 ? drawable.IntrinsicHeight : 48;
+            int w = 48;
+            int h = 48;
             SetMeasuredDimension(ResolveSize(w, widthMeasureSpec), ResolveSize(h, heightMeasureSpec));
         }
     }
@@ -395,7 +380,7 @@ namespace Android.Widget
         public event EventHandler<ProgressChangedEventArgs> ProgressChanged;
 
         /// <summary>
-        /// A new Max pulls Progress into range and reports the progress again, not from the user.
+        /// A new Max pulls Progress into range and reports the progress again.
         /// </summary>
         public int Max
         {
@@ -412,17 +397,17 @@ namespace Android.Widget
                 {
                     progress = max;
                 }
-                RefreshProgress(false);
+                RefreshProgress();
             }
         }
 
         public int Progress
         {
             get { return progress; }
-            set { SetProgress(value, false); }
+            set { SetProgress(value); }
         }
 
-        private void SetProgress(int value, bool fromUser)
+        private void SetProgress(int value)
         {
             int p = Math.Max(0, Math.Min(max, value));
             if (p == progress)
@@ -430,17 +415,17 @@ namespace Android.Widget
                 return;
             }
             progress = p;
-            RefreshProgress(fromUser);
+            RefreshProgress();
         }
 
-        private void RefreshProgress(bool fromUser)
+        private void RefreshProgress()
         {
             UpdateThumbPos();
             Invalidate();
             EventHandler<ProgressChangedEventArgs> h = ProgressChanged;
             if (h != null)
             {
-                h(this, new ProgressChangedEventArgs(progress, fromUser));
+                h(this, new ProgressChangedEventArgs());
             }
         }
 
@@ -491,21 +476,6 @@ namespace Android.Widget
             trackEnd = canvas.Map(trackLength, trackThickness / 2f);
         }
 
-        /// <summary>
-        /// Touching the track moves the thumb to the finger, from the user.
-        /// </summary>
-        public override bool OnTouchEvent(MotionEvent e)
-        {
-            if (!Enabled)
-            {
-                return false;
-            }
-            float length = Width - PaddingLeft - PaddingRight;
-            float scale = length > 0 ? (e.GetX() - PaddingLeft) / length : 0f;
-            SetProgress((int)Math.Round(Math.Max(0f, Math.Min(1f, scale)) * max), true);
-            return true;
-        }
-
         internal int ThumbWidth
         {
             get { return thumb == null ? 0 : Math.Max(0, thumb.IntrinsicWidth); }
@@ -539,15 +509,6 @@ namespace Android.Widget
 
         public class ProgressChangedEventArgs : EventArgs
         {
-            public ProgressChangedEventArgs(int progress, bool fromUser)
-            {
-                Progress = progress;
-                FromUser = fromUser;
-            }
-
-            public int Progress { get; private set; }
-
-            public bool FromUser { get; private set; }
         }
     }
 
@@ -577,14 +538,12 @@ namespace Android.Widget
             : base(context, attrs, defStyleAttr, defStyleRes)
         {
             LayoutAttributes a = attrs as LayoutAttributes;
-            vertical = a != null && a.Get("orientation") == "vertical";
+            vertical = a.Get("orientation") == "vertical";
         }
 
         internal override ViewGroup.LayoutParams GenerateDefaultLayoutParams()
         {
-            return vertical
-                ? new LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent)
-                : new LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
+            return new LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
         }
 
         internal override ViewGroup.LayoutParams GenerateLayoutParams(LayoutAttributes attrs)
@@ -812,11 +771,6 @@ namespace Android.Widget
         {
         }
 
-        internal override ViewGroup.LayoutParams GenerateDefaultLayoutParams()
-        {
-            return new MarginLayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
-        }
-
         protected override void OnMeasure(int widthMeasureSpec, int heightMeasureSpec)
         {
             StackMeasure(this, widthMeasureSpec, heightMeasureSpec, ScrollsHorizontally, ScrollsVertically);
@@ -957,7 +911,7 @@ namespace Android.Widget
         {
             base.OnLayout(changed, l, t, r, b);
             View child = GetChildAt(0);
-            int range = child == null ? 0 : Math.Max(0, child.Height - (Height - PaddingTop - PaddingBottom));
+            int range = Math.Max(0, child.Height - (Height - PaddingTop - PaddingBottom));
             scrollY = Math.Max(0, Math.Min(scrollY, range));
         }
     }
@@ -981,19 +935,17 @@ namespace Android.Widget
         {
             base.OnLayout(changed, l, t, r, b);
             View child = GetChildAt(0);
-            int range = child == null ? 0 : Math.Max(0, child.Width - (Width - PaddingLeft - PaddingRight));
+            int range = Math.Max(0, child.Width - (Width - PaddingLeft - PaddingRight));
             scrollX = Math.Max(0, Math.Min(scrollX, range));
         }
     }
 
     /// <summary>
-    /// A small window shown over the activity below an anchor view until dismissed.
+    /// A small window shown over the activity until dismissed.
     /// </summary>
     public class PopupWindow
     {
         internal View anchor;
-        internal int xoff;
-        internal int yoff;
         internal Window window;
 
         public PopupWindow(View contentView, int width, int height, bool focusable)
@@ -1001,12 +953,9 @@ namespace Android.Widget
             ContentView = contentView;
             Width = width;
             Height = height;
-            Focusable = focusable;
         }
 
         internal View ContentView { get; private set; }
-
-        internal bool Focusable { get; private set; }
 
         public int Width { get; private set; }
 
@@ -1016,8 +965,6 @@ namespace Android.Widget
 
         public bool Touchable { get; set; }
 
-        internal Drawable BackgroundDrawable { get; private set; }
-
         internal bool IsShowing
         {
             get { return window != null; }
@@ -1025,7 +972,6 @@ namespace Android.Widget
 
         public void SetBackgroundDrawable(Drawable background)
         {
-            BackgroundDrawable = background;
         }
 
         public void ShowAsDropDown(View anchor, int xoff, int yoff)
@@ -1035,8 +981,6 @@ namespace Android.Widget
                 return;
             }
             this.anchor = anchor;
-            this.xoff = xoff;
-            this.yoff = yoff;
             window = new Window(ContentView.Context);
             window.Content.AddView(ContentView, new ViewGroup.LayoutParams(Width, Height));
             Phone.ShowPopupCurrent(this);

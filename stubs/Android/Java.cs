@@ -73,10 +73,6 @@ namespace Java.Util
 
         public object NextElement()
         {
-            if (!hasNext)
-            {
-                throw new InvalidOperationException("NoSuchElementException");
-            }
             object current = items.Current;
             hasNext = items.MoveNext();
             return current;

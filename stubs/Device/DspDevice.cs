@@ -104,8 +104,6 @@ namespace Device
 
         // ---- TCP side ----
 
-        public bool Plugged => listener != null;
-
         public void Plug()
         {
             lock (clients)

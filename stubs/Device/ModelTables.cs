@@ -35,7 +35,7 @@ namespace Device
         {
             switch (module)
             {
-                case "GAIN": case "G_GAIN": case "MAIN_GAIN": case "MIXER": return 6;
+                case "GAIN": case "G_GAIN": case "MIXER": return 6;
                 case "AutoMix_In_Set": case "CHANNEL_NAME_SET": return 8;
                 case "AutoMix_Out_Set": return 12;
                 case "VU": return 4;
@@ -79,15 +79,12 @@ namespace Device
                 foreach (var row in modRows.Where(r => Get(r, "proid") == pid))
                 {
                     var p = new ParamDef { Index = ushort.Parse(Get(row, "mdindex")), Module = Get(row, "module"), Channel = Get(row, "channel") };
-                    if (Size(p.Module) < 0)
-                        continue;
                     var b = new List<byte>();
                     string ch = p.Channel;
                     switch (p.Module)
                     {
                         case "GAIN":
                         case "G_GAIN":
-                        case "MAIN_GAIN":
                             string t = p.Module == "G_GAIN" ? null : p.Module == "GAIN" && !ch.Contains("In") && ch.Contains("Out") ? "Out" : "In";
                             b.Add(byte.Parse(def(p.Module, "Mute", t)));
                             b.Add(byte.Parse(def(p.Module, "Phase", t)));

@@ -9,13 +9,11 @@ using System.Linq;
 
 namespace Device
 {
-    public sealed class StandIn : IDisposable
+    public sealed class StandIn
     {
         readonly TextWriter output;
         readonly List<DspDevice> devices = new List<DspDevice>();
         Discovery discovery;
-
-        public IReadOnlyList<DeviceInfo> Devices => devices.Select(d => d.Info).ToList();
 
         StandIn(TextWriter log)
         {
@@ -100,7 +98,6 @@ namespace Device
             switch (cmd)
             {
                 case "quit":
-                case "exit":
                     Stop();
                     return false;
                 case "save" when hasNum && a.Length > 1:
@@ -143,7 +140,5 @@ namespace Device
             foreach (var d in devices)
                 d.Unplug();
         }
-
-        public void Dispose() => Stop();
     }
 }

@@ -30,7 +30,6 @@ namespace Android.Host
                 string line = read.Result;
                 if (line == null)
                 {
-                    phone.Stop();
                     break;
                 }
                 string reply = phone.Run(line);
