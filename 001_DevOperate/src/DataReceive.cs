@@ -89,7 +89,7 @@ namespace DevOperate
             return CSysMess.ProjectDt.Select("ip='" + ip.Replace("'", "''") + "'").Select(r => r["guid"].ToString()).ToArray();
         }
 
-        static DevMess MessOf(string guid)
+        internal static DevMess MessOf(string guid)
         {
             DataRow[] rows = CSysMess.ProjectDt == null ? new DataRow[0] : CSysMess.ProjectDt.Select("guid='" + guid.Replace("'", "''") + "'");
             return rows.Length == 0 ? null : rows[0]["mess"] as DevMess;
@@ -142,8 +142,7 @@ namespace DevOperate
                         break;
                 }
             }
-            if (dm != null)
-                SetOnline(guid, true, true);
+            SetOnline(guid, dm, true, true);
             RecAckEvents?.Invoke(guid, err);
         }
 
@@ -180,9 +179,8 @@ namespace DevOperate
             }
         }
 
-        internal static void SetOnline(string guid, bool online, bool raise)
+        internal static void SetOnline(string guid, DevMess dm, bool online, bool raise)
         {
-            DevMess dm = MessOf(guid);
             if (dm == null || dm.Online == online)
                 return;
             dm.Online = online;
@@ -204,7 +202,7 @@ namespace DevOperate
                 _missed[key] = ++missed;
             }
             if (missed > MaxMissed)
-                SetOnline(key, false, true);
+                SetOnline(key, dm, false, true);
         }
     }
 }

@@ -143,7 +143,7 @@ namespace DevOperate
             client.Close();
             foreach (string guid in DataReceive.GuidsOf(ip))
             {
-                DataReceive.SetOnline(guid, false, false);
+                DataReceive.SetOnline(guid, DataReceive.MessOf(guid), false, false);
                 DevOffLine?.Invoke(guid);
             }
         }
