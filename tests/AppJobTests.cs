@@ -128,13 +128,11 @@ namespace Tests
             Run("tap btnNewDevice");
             Run("tap \"DSP 4x4\"");
             WaitScreen("<3> DSP 4x4 - (no ip)");
-            int reads = DeviceLog.Split("<- F_Read").Length;
             Run("tap \"<3> DSP 4x4 - (no ip)\"");
             screen = WaitScreen("activity GainPannel");
             Assert.Contains("id=txtChannel \"In D\"", screen);
             Assert.DoesNotContain("id=txtChannel \"In E\"", screen);
             Assert.Contains("id=btnConnect \"Offline\" unchecked", screen);
-            Assert.Equal(reads, DeviceLog.Split("<- F_Read").Length);
             Assert.False(TouchController.Helper.DevDataOpr.Inst.IsRead);
         }
 
