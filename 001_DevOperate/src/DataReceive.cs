@@ -89,10 +89,16 @@ namespace DevOperate
             return CSysMess.ProjectDt.Select("ip='" + ip.Replace("'", "''") + "'").Select(r => r["guid"].ToString()).ToArray();
         }
 
-        internal static DevMess MessOf(string guid)
+        internal static DataRow RowOf(string guid)
         {
             DataRow[] rows = CSysMess.ProjectDt == null ? new DataRow[0] : CSysMess.ProjectDt.Select("guid='" + guid.Replace("'", "''") + "'");
-            return rows.Length == 0 ? null : rows[0]["mess"] as DevMess;
+            return rows.Length == 0 ? null : rows[0];
+        }
+
+        internal static DevMess MessOf(string guid)
+        {
+            DataRow row = RowOf(guid);
+            return row == null ? null : row["mess"] as DevMess;
         }
 
         static void Deal(string guid, byte[] frame)

@@ -67,13 +67,13 @@ namespace DevOperate
             try
             {
                 List<TcpClient> targets;
-                DataRow[] rows = CSysMess.ProjectDt == null ? new DataRow[0] : CSysMess.ProjectDt.Select("guid='" + frame.Key.Replace("'", "''") + "'");
+                DataRow row = DataReceive.RowOf(frame.Key);
                 lock (_links)
                 {
-                    if (rows.Length == 0)
+                    if (row == null)
                         targets = _links.Values.ToList();
                     else
-                        targets = _links.Where(l => l.Key == rows[0]["ip"].ToString()).Select(l => l.Value).ToList();
+                        targets = _links.Where(l => l.Key == row["ip"].ToString()).Select(l => l.Value).ToList();
                 }
                 foreach (TcpClient client in targets)
                 {
