@@ -20,7 +20,7 @@ namespace Android.Host
             }
             Phone phone = new Phone(Console.Out);
             phone.Start(args[0], args[1]);
-            Task<string> read = Console.In.ReadLineAsync();
+            Task<string> read = Task.Run(Console.In.ReadLine);
             while (phone.IsRunning)
             {
                 if (!read.Wait(100))
@@ -38,7 +38,7 @@ namespace Android.Host
                     Console.WriteLine(reply);
                 }
                 Console.Out.Flush();
-                read = Console.In.ReadLineAsync();
+                read = Task.Run(Console.In.ReadLine);
             }
             phone.Stop();
             Console.Out.Flush();
