@@ -138,6 +138,28 @@ namespace Tests
         [Fact]
         public void ScanFindsBothDevicesThroughTheirProtocols()
         {
+            Dictionary<string, NetDev> found = Scan();
+            Assert.Equal(5001, found["127.0.0.2"].PortNo);
+            Assert.Null(found["127.0.0.2"].netComm);
+            Assert.Equal(5002, found["127.0.0.3"].PortNo);
+            Assert.Equal(0x82, found["127.0.0.3"].netComm.cmd);
+            Assert.Equal("DSP 4x4", found["127.0.0.3"].DevName);
+            Assert.All(found.Values, d => Assert.Equal(NetDev.NetWorkType.TCP, d.workType));
+
+            // The phone joins another network: a new scanner binds the ports the old one held.
+            Android.Net.Wifi.WifiInfo.Address = System.Net.IPAddress.Parse("127.0.0.10");
+            try
+            {
+                Assert.Equal(2, Scan().Count);
+            }
+            finally
+            {
+                Android.Net.Wifi.WifiInfo.Address = System.Net.IPAddress.Loopback;
+            }
+        }
+
+        static Dictionary<string, NetDev> Scan()
+        {
             var scan = new ScanNetWorkDev(Android.App.Application.Context);
             var found = new Dictionary<string, NetDev>();
             ScanNetWorkDev.NetDeviceEvents ask = d => scan.ScanStart(d.GetParaPackageFrame());
@@ -154,12 +176,7 @@ namespace Tests
                 ScanNetWorkDev.FoundNetDeviceEvents -= ask;
                 ScanNetWorkDev.GetNetDeviceParaEvents -= para;
             }
-            Assert.Equal(5001, found["127.0.0.2"].PortNo);
-            Assert.Null(found["127.0.0.2"].netComm);
-            Assert.Equal(5002, found["127.0.0.3"].PortNo);
-            Assert.Equal(0x82, found["127.0.0.3"].netComm.cmd);
-            Assert.Equal("DSP 4x4", found["127.0.0.3"].DevName);
-            Assert.All(found.Values, d => Assert.Equal(NetDev.NetWorkType.TCP, d.workType));
+            return found;
         }
 
         [Fact]

@@ -81,10 +81,10 @@ namespace DevOperate
         #region XmlStrToDt
         public static DataTable XmlStrToDt(string xmlString)
         {
-            // Only an empty string is rejected here; null reaches GetBytes and throws.
+            // Only an empty string is rejected here; null reaches the reader and throws.
             if (xmlString == "")
                 return null;
-            System.IO.Stream stream = new System.IO.MemoryStream(Encoding.Default.GetBytes(xmlString));
+            System.IO.TextReader stream = new System.IO.StringReader(xmlString);
             DataSet ds = new DataSet();
             ds.ReadXml(stream);
 

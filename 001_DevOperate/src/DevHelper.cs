@@ -213,7 +213,7 @@ namespace DevOperate
                 proGain.Mixer.Mute = Convert.ToByte(muteRow[0]["defvalue"].ToString());
                 proGain.Mixer.Auto = Convert.ToByte(autoRow[0]["defvalue"].ToString());
                 proGain.Mixer.Priority = Convert.ToUInt16(proRow[0]["defvalue"].ToString());
-                proGain.Mixer.Pre_Gain = (float)(Convert.ToDecimal(preGainRow[0]["defvalue"].ToString()));
+                proGain.Mixer.Pre_Gain = (float)(Convert.ToDecimal(preGainRow[0]["defvalue"].ToString(), CultureInfo.InvariantCulture));
                 proAutoMix_In_Sets.Add(row["channel"].ToString(), proGain);
                 i++;
             }
@@ -258,7 +258,7 @@ namespace DevOperate
                 cameraFunctionSet.DevModule.Index = Convert.ToUInt16(rowGains[0]["mdindex"].ToString());
             }
             DataRow[] thrdRows = defVarDt.Select("module='CAMERA_FUN_SET' AND parmname='Thrd'");
-            cameraFunctionSet.CameraFuncSet.Thrd = (float)(Convert.ToDecimal(thrdRows[0]["defvalue"].ToString()));
+            cameraFunctionSet.CameraFuncSet.Thrd = (float)(Convert.ToDecimal(thrdRows[0]["defvalue"].ToString(), CultureInfo.InvariantCulture));
             DataRow[] attackRow = defVarDt.Select("module='CAMERA_FUN_SET' AND parmname='Attack'");
             cameraFunctionSet.CameraFuncSet.Attack = Convert.ToUInt32(attackRow[0]["defvalue"].ToString());
             DataRow[] releaseRows = defVarDt.Select("module='CAMERA_FUN_SET' AND parmname='Release'");
@@ -300,9 +300,9 @@ namespace DevOperate
             DataRow[] responseTimeRows = defVarDt.Select("module='AutoMix_Out_Set' AND parmname='Response_Time'");
             gain.Mixer.ResponseTime = Convert.ToUInt16(responseTimeRows[0]["defvalue"].ToString());
             DataRow[] outGainRows = defVarDt.Select("module='AutoMix_Out_Set' AND parmname='Out_Gain'");
-            gain.Mixer.Out_Gain = (float)(Convert.ToDecimal((outGainRows[0]["defvalue"].ToString())));
+            gain.Mixer.Out_Gain = (float)(Convert.ToDecimal((outGainRows[0]["defvalue"].ToString()), CultureInfo.InvariantCulture));
             DataRow[] slopeRows = defVarDt.Select("module='AutoMix_Out_Set' AND parmname='Slope'");
-            gain.Mixer.Slope = (float)(Convert.ToDecimal(slopeRows[0]["defvalue"].ToString()));
+            gain.Mixer.Slope = (float)(Convert.ToDecimal(slopeRows[0]["defvalue"].ToString(), CultureInfo.InvariantCulture));
             return gain;
         }
 
@@ -398,19 +398,19 @@ namespace DevOperate
             {
                 string rowChannl = row["channel"].ToString();
                 ProChanel_Name_Set proChanelNameSet = new ProChanel_Name_Set();
-                // Only the last character of the channel is read as a digit, so "In12" gives 2,
-                // and a channel whose last character is not a digit throws.
-                int num = int.Parse(rowChannl[rowChannl.Length - 1].ToString());
+                // The digits that end the channel are its number, so "In12" gives 12, and a channel
+                // that does not end in a digit throws.
+                int num = int.Parse(System.Text.RegularExpressions.Regex.Match(rowChannl, @"\d+$").Value);
                 if (row["channel"].ToString().Contains("In"))
                 {
-                    // Number 0 becomes "IN A" and outputs become "OUT 1" from '1'; the text is
-                    // padded with NUL characters to 8 chars.
+                    // Number 0 becomes "IN A" and outputs are numbered from one, so 0 becomes
+                    // "OUT 1"; the text is padded with NUL characters to 8 chars.
                     proChanelNameSet.Chanel_Name_Set.Name = ("IN "+((char)(num + 65))).PadRight(8, '\0').ToCharArray();
                    
                 }
                 else
                 {
-                    proChanelNameSet.Chanel_Name_Set.Name = ("OUT " + ((char)(num + 49))).PadRight(8, '\0').ToCharArray();
+                    proChanelNameSet.Chanel_Name_Set.Name = ("OUT " + (num + 1)).PadRight(8, '\0').ToCharArray();
                    
                 }
                 proChanelNameSet.DevModule.Index = Convert.ToUInt16(row["mdindex"].ToString());

@@ -7,7 +7,7 @@ namespace DevOperate
 	/// </summary>
 	public static class MyRandom
 	{
-		private static int seed;
+		private static Random random;
 
 		/// <summary>
 		/// Returns a value in [0, i), or 0 when i is not positive.
@@ -18,13 +18,11 @@ namespace DevOperate
 			{
 				return 0;
 			}
-			if (seed == 0)
+			if (random == null)
 			{
-				seed = System.Guid.NewGuid().GetHashCode();
+				random = new Random(System.Guid.NewGuid().GetHashCode());
 			}
-			// Random.Next is never negative, so the modulo is never negative.
-			seed = new Random(seed).Next();
-			return seed % i;
+			return random.Next(i);
 		}
 	}
 }

@@ -43,7 +43,8 @@ namespace DevOperate
             if (netDevList == null)
                 netDevList = new Dictionary<string, NetDev>();
             else
-                netDevList.Clear();
+                lock (netDevList)
+                    netDevList.Clear();
             receivebuffer = new Byte[1024];
             string probeAddress = System.Environment.GetEnvironmentVariable("TOUCHCONTROLLER_BROADCAST");
             m_GroupAddress_S = string.IsNullOrEmpty(probeAddress) ? IPAddress.Broadcast : IPAddress.Parse(probeAddress);
@@ -53,12 +54,20 @@ namespace DevOperate
             // One socket per protocol: replies to probes sent to 1500 arrive on 11022, and replies
             // to probes sent to 50000 arrive on 60000.
             int[] PortArrary = new[] { LocalPort, QUALABEXLocalPort };
+            lock (my_socketList)
             foreach (int port in PortArrary)
             {
                 // The key "ip:port" ties each socket to the Wi-Fi address it was opened under;
                 // ScanStart later sends only on sockets whose address part matches the current
                 // address.
                 String LocalIpPort = LocalIP.Trim() + ":" + port;
+                // A socket of this port opened under an earlier Wi-Fi address still holds the port,
+                // so it is closed before the port is bound again.
+                foreach (String stale in my_socketList.Keys.Where(k => k.EndsWith(":" + port) && k != LocalIpPort).ToList())
+                {
+                    my_socketList[stale].Close();
+                    my_socketList.Remove(stale);
+                }
                 // my_socketList is static and shared across instances, so a port already bound
                 // under the same address is reused rather than bound twice.
                 if (!my_socketList.ContainsKey(LocalIpPort))
@@ -84,6 +93,7 @@ namespace DevOperate
                 SetText("receive ");
             try
             {
+                lock (my_socketList)
                 foreach (var key in my_socketList.Keys)
                 {
                     if (my_socketList[key] != null)
@@ -103,8 +113,11 @@ namespace DevOperate
                 SetText("Start Receive " + ip);
             try
             {
-                if (my_socketList[ip] != null)
-                    my_socketList[ip].BeginReceive(new AsyncCallback(ReceiveSocketArgs_Completed), ip);
+                UdpClient my_socket;
+                lock (my_socketList)
+                    my_socket = my_socketList[ip];
+                if (my_socket != null)
+                    my_socket.BeginReceive(new AsyncCallback(ReceiveSocketArgs_Completed), ip);
             }
             catch (Exception ex)
             {
@@ -154,7 +167,7 @@ namespace DevOperate
                 }
                 return builder.ToString();
             }
-            catch (System.Net.Sockets.SocketException e)
+            catch (Exception e)
             {
                 return null;
             }
@@ -162,17 +175,24 @@ namespace DevOperate
         private void ReceiveSocketArgs_Completed(IAsyncResult ir)
         {
             String LocalIpPort = ir.AsyncState.ToString();
-            if (my_socketList.ContainsKey(LocalIpPort))
+            IPEndPoint sourceEndP = null;
+            byte[] buffer = null;
+            // clearSocket and a new scanner close a socket and drop its key under the same lock,
+            // so a socket still listed here is open for EndReceive.
+            lock (my_socketList)
+                if (my_socketList.ContainsKey(LocalIpPort))
+                    // sourceEndP starts null and is filled by EndReceive with the sender's address;
+                    // the returned array holds exactly one datagram, so its length selects the
+                    // reply type below.
+                    buffer = my_socketList[LocalIpPort].EndReceive(ir, ref sourceEndP);
+            if (buffer != null)
             {
-                IPEndPoint sourceEndP = null;
-                // sourceEndP starts null and is filled by EndReceive with the sender's address;
-                // the returned array holds exactly one datagram, so its length selects the reply
-                // type below.
-                var buffer = my_socketList[LocalIpPort].EndReceive(ir, ref sourceEndP);
                 if (buffer.Length != 0)
                 {
                     int len = buffer.Length;
-                    NetDev netDev = NetDev.RestoreNetDevInfo(netDevList, buffer, len);
+                    NetDev netDev;
+                    lock (netDevList)
+                        netDev = NetDev.RestoreNetDevInfo(netDevList, buffer, len);
                     if (netDev != null)
                     {
                         Console.WriteLine("Received message IP:" + netDev.IP);
@@ -204,11 +224,8 @@ namespace DevOperate
                         if (netDev.netComm != null && netDev.netComm.macText.Trim().Length > 0)
                         {
                             var mac = GetWifiMac();  // here mac maybe null
-                            // With no usable MAC the handler returns before re-arming, so this
-                            // port stops receiving until StartReceive is called again.
-                            if (mac == null)
-                                return;
-                            if (mac.Length > 0)
+                            // With no usable MAC, pcmac keeps what the reply held.
+                            if (mac != null && mac.Length > 0)
                             {
                                 // GetWifiMac joins six bytes as "AA:BB:CC:DD:EE:FF", so splitting
                                 // on ':' gives six hex pairs that fill macgroup in order.
@@ -290,9 +307,10 @@ namespace DevOperate
                 Console.WriteLine("LocalIP:" + LocalIP);
                 // Keys are "ip:port"; the text before ':' is compared with the current Wi-Fi
                 // address so stale sockets from another network are skipped.
+                lock (my_socketList)
                 foreach (string netIP in my_socketList.Keys)
                 {
-                    if (!LocalIP.Contains(netIP.Substring(0, netIP.IndexOf(":"))))
+                    if (LocalIP.Trim() != netIP.Substring(0, netIP.IndexOf(":")))
                         continue;
                     UdpClient my_socket = my_socketList[netIP];
                     if (my_socket == null)
@@ -351,7 +369,7 @@ namespace DevOperate
         {
             try
             {//创建Ping对象
-                Ping ping = new Ping();
+                using Ping ping = new Ping();
                 //Ping选项设置
                 PingOptions pingOption = new PingOptions();
                 //数据包不能分段
@@ -389,13 +407,14 @@ namespace DevOperate
                 return;
             // The early return already covers null, so this check always passes here.
             if (my_socketList != null)
+            lock (my_socketList)
             {
                 foreach (var key in my_socketList.Keys)
                 {
                     my_socketList[key].Close();
                 }
+                my_socketList.Clear();
             }
-            my_socketList.Clear();
         }
 
         private static String intToIp(int i)

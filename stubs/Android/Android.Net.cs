@@ -1,5 +1,5 @@
 // Stand-in for Mono.Android's Android.Net and Android.Net.Wifi: the phone is on Wi-Fi, connected, with
-// the address 127.0.0.1 (a test may put it on another connection).
+// the address 127.0.0.1 (a test may put it on another connection or address).
 namespace Android.Net
 {
     public enum ConnectivityType
@@ -67,11 +67,16 @@ namespace Android.Net.Wifi
         }
 
         /// <summary>
-        /// 127.0.0.1 with the first octet in the lowest byte, as Android gives it.
+        /// The phone's Wi-Fi address: 127.0.0.1 unless a test moves the phone to another network.
+        /// </summary>
+        public static System.Net.IPAddress Address = System.Net.IPAddress.Loopback;
+
+        /// <summary>
+        /// The address with the first octet in the lowest byte, as Android gives it.
         /// </summary>
         public int IpAddress
         {
-            get { return 127 | (0 << 8) | (0 << 16) | (1 << 24); }
+            get { return System.BitConverter.ToInt32(Address.GetAddressBytes(), 0); }
         }
     }
 }

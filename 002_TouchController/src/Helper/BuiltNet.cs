@@ -59,7 +59,8 @@ namespace TouchController.Helper
 				if (scan == null) {
 					scan = new ScanNetWorkDev (_win.ApplicationContext);
 				}
-				ScanNetWorkDev.netDevList.Clear();
+				lock (ScanNetWorkDev.netDevList)
+					ScanNetWorkDev.netDevList.Clear();
                 scan.ScanStart();
                 _datetime = DateTime.Now;
                 DevExtHelper.Log("{0}:Dowork", _datetime.ToString("yyyy-MM-dd HH:mm:ss"));
