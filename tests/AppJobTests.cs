@@ -141,7 +141,7 @@ namespace Tests
         {
             DevMess mess = OpenDevice1();
             DataRow dr = CSysMess.CurDevRow;
-            User("drag gainCh1/verticalSeekBar 3000", "type gainCh2/txtValue -12.5", "type gainCh3/txtValue abc", "type gainCh4/txtValue 99", "tap gainCh5/btnMute");
+            User("drag gainCh1/verticalSeekBar 3000", "type gainCh2/txtValue -12.5", "type gainCh2/txtValue abc", "type gainCh3/txtValue abc", "type gainCh4/txtValue 99", "tap gainCh5/btnMute");
             string screen = Screen;
             Assert.Contains("\"-12.5 dB\"", screen);
             Assert.Contains("\"12.0 dB\"", screen);
@@ -164,6 +164,17 @@ namespace Tests
             Assert.Equal(-3f, GainOnDevice(dr, mess.GainList["Out7"]));
             Run("tap btnIn");
             Assert.Contains("\"-12.5 dB\"", Screen);
+        }
+
+        [Fact]
+        public void FaderRangeOfHalfDecibelsIsDrawn()
+        {
+            Searched();
+            foreach (DataRow r in CSysMess.DefValueDt[4097].Select("module='GAIN' and parmname='Gain'"))
+                r["maxvalue"] = "12.5";
+            OpenDevice1();
+            User("type gainCh0/txtValue 99");
+            Assert.Contains("\"12.5 dB\"", Screen);
         }
     }
 }

@@ -100,6 +100,8 @@ namespace Tests
             {
                 Device.Command("unplug 1");
                 DeviceProtocolTests.Until(() => !mess.Online);
+                DevDataOpr.Inst.Refresh(dr, dr["NetDev"] as NetDev);
+                Assert.False(CSysMess.IsConnecting);
                 Device.Command("plug 1");
                 DevDataOpr.Inst.Refresh(dr, dr["NetDev"] as NetDev);
                 DeviceProtocolTests.Until(() => mess.Online && refreshed != null);
@@ -108,9 +110,12 @@ namespace Tests
 
                 Device.Command("unplug 1");
                 DeviceProtocolTests.Until(() => !mess.Online);
+                DevDataOpr.Inst.RefreshSingle(dr, dr["NetDev"] as NetDev);
+                Assert.False(CSysMess.IsConnecting);
                 Device.Command("plug 1");
                 DevDataOpr.Inst.RefreshSingle(dr, dr["NetDev"] as NetDev);
                 DeviceProtocolTests.Until(() => mess.Online);
+                Assert.False(CSysMess.IsConnecting);
             }
             finally
             {

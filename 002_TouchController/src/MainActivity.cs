@@ -118,13 +118,13 @@ namespace TouchController
 
         /// <summary>
         /// Raised from network code off the UI thread, so the checkbox update is posted to the main
-        /// thread. Unknown guids are ignored.
+        /// thread, where the tiles are added and removed. Unknown guids are ignored.
         /// </summary>
         void DataReceive_OnLineState(string guid)
         {
-            if (this._deviceMap.ContainsKey(guid))
+            this.PostToMainThread(() =>
             {
-                this.PostToMainThread(() =>
+                if (this._deviceMap.ContainsKey(guid))
                 {
                     this._deviceMap[guid].btnOnline.Checked = this._deviceMap[guid].Mess.Online;
                     if (!this._deviceMap[guid].Mess.Online)
@@ -132,8 +132,8 @@ namespace TouchController
                         // Marking the row unread makes the next open of this device read it again.
                         this._deviceMap[guid].Row["read"] = "F";
                     }
-                });
-            }
+                }
+            });
         }
         /// <summary>
         /// Fires every 1000 ms on a thread-pool thread; all work on _deviceMap is posted to the
@@ -462,7 +462,9 @@ namespace TouchController
                 CSysMess.CurDevRow =null;
                 return;
             }
-            // The handler removes itself when the read finishes.
+            // The handler removes itself when the read finishes; a second tap before then does not
+            // add it twice.
+            DevDataHelper.ReadDevFinished -= DevDataHelper_ReadDevFinished;
             DevDataHelper.ReadDevFinished += DevDataHelper_ReadDevFinished;
             DevDataHelper.BeginRead(item.Row, 0);
         }

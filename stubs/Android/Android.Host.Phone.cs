@@ -599,7 +599,8 @@ namespace Android.Host
 
         /// <summary>
         /// Presses on the seek bar's thumb, moves along its track in steps and lifts the finger at
-        /// the point of the track that stands for VALUE (a progress from 0 to Max).
+        /// the point of the track that stands for VALUE (a progress from 0 to Max), one step past
+        /// the last move, as a quick finger does.
         /// </summary>
         private string Drag(string args)
         {
@@ -639,7 +640,7 @@ namespace Android.Host
             bar.GetLocationInWindow(loc);
             Deliver(found.Shown, new MotionEvent(MotionEventActions.Down, loc[0] + down.X, loc[1] + down.Y));
             const int steps = 4;
-            for (int i = 1; i <= steps; i++)
+            for (int i = 1; i < steps; i++)
             {
                 float x = down.X + (end.X - down.X) * i / steps;
                 float y = down.Y + (end.Y - down.Y) * i / steps;
@@ -1083,15 +1084,6 @@ namespace Android.Host
             if (p != null)
             {
                 p.keyboardShown = false;
-            }
-        }
-
-        internal static void ToggleKeyboardCurrent()
-        {
-            Phone p = current;
-            if (p != null)
-            {
-                p.keyboardShown = !p.keyboardShown;
             }
         }
 

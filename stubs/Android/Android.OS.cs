@@ -10,6 +10,13 @@ namespace Android.OS
     }
 
     /// <summary>
+    /// A handle the system knows an object by; here only a window's token (its Window).
+    /// </summary>
+    public interface IBinder
+    {
+    }
+
+    /// <summary>
     /// Posts work to the main thread of the phone that was running when it was made.
     /// </summary>
     public class Handler

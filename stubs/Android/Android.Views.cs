@@ -378,6 +378,14 @@ namespace Android.Views
             }
         }
 
+        /// <summary>
+        /// The token of the window the view is in, or null when it is in none.
+        /// </summary>
+        public Android.OS.IBinder WindowToken
+        {
+            get { return RootWindow; }
+        }
+
         internal Window RootWindow
         {
             get
@@ -820,7 +828,7 @@ namespace Android.Views
     /// The window of an activity, dialog or popup: a frame holding the content, and the view of
     /// that window that has the focus.
     /// </summary>
-    public class Window
+    public class Window : Android.OS.IBinder
     {
         internal View focused;
 
@@ -903,7 +911,7 @@ namespace Android.Views.InputMethods
     [Flags]
     public enum HideSoftInputFlags
     {
-        NotAlways = 2
+        None = 0
     }
 
     /// <summary>
@@ -920,9 +928,17 @@ namespace Android.Views.InputMethods
             get { return Phone.KeyboardShownCurrent; }
         }
 
-        public void ToggleSoftInput(int showFlags, HideSoftInputFlags hideFlags)
+        /// <summary>
+        /// Hides the keyboard for a view's window; false when it was not shown.
+        /// </summary>
+        public bool HideSoftInputFromWindow(Android.OS.IBinder windowToken, HideSoftInputFlags flags)
         {
-            Phone.ToggleKeyboardCurrent();
+            bool shown = windowToken != null && Phone.KeyboardShownCurrent;
+            if (shown)
+            {
+                Phone.HideKeyboardCurrent();
+            }
+            return shown;
         }
     }
 }

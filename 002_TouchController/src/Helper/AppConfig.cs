@@ -119,7 +119,7 @@ namespace TouchController.Helper
         }
 
         /// <summary>
-        /// Returns an empty string when the language, class or control is missing.
+        /// Returns an empty string when the language, class or control, or its Text, is missing.
         /// </summary>
         internal static string GetLanguageText(string cls, string ctrl)
         {
@@ -128,10 +128,8 @@ namespace TouchController.Helper
                 var d = LanguageTable[Language];
                 if (d.ContainsKey(cls))
                 {
-                    if (d[cls].ContainsKey(ctrl))
+                    if (d[cls].ContainsKey(ctrl) && d[cls][ctrl].ContainsKey("Text"))
                     {
-                        // Throws KeyNotFoundException if the control has entries but none named
-                        // "Text".
                         return d[cls][ctrl]["Text"];
                     }
                 }

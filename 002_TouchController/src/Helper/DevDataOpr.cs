@@ -359,8 +359,8 @@ namespace TouchController.Helper
 
         public event Action<DataRow> Refrshed;
         /// <summary>
-        /// Reconnects over TCP when netDev is given and broadcasts to this offline device; a failed
-        /// connection returns with IsConnecting still true.
+        /// Reconnects over TCP when netDev is given and broadcasts to this offline device;
+        /// IsConnecting is set only while it connects.
         /// </summary>
         public void RefreshSingle(DataRow row, NetDev netDev = null)
         {
@@ -383,10 +383,12 @@ namespace TouchController.Helper
                         var ret = TcpSend.ConnectTCP(netDev.IP, Convert.ToInt32(netDev.PortNo));
                         if (ret==false)
                         {
+                            CSysMess.IsConnecting = false;
                             return;
                         }
                     }
                     FrameBuild.Dormancy(CCommon.BuiltNewKey());
+                    CSysMess.IsConnecting = false;
 
                     BackgroundWorker bworker = new BackgroundWorker();
                     bworker.WorkerReportsProgress = true;
@@ -439,11 +441,12 @@ namespace TouchController.Helper
                 System.Threading.Thread.Sleep(100);
                 if (row != null && netDev != null)
                 {
-                    // A failed connection returns with IsConnecting left true, so later calls to
-                    // Refresh do nothing.
+                    // A failed connection ends the refresh and clears IsConnecting, so a later call
+                    // can try again.
                     var ret = TcpSend.ConnectTCP(netDev.IP, Convert.ToInt32(netDev.PortNo));
                     if (ret == false)
                     {
+                        CSysMess.IsConnecting = false;
                         return;
                     }
                 }

@@ -17,6 +17,7 @@ namespace TouchController.activity
     public class MyActivity : Activity
     {
         public static bool ResettingLanguage = false;
+        private static bool exceptionLogAdded = false;
         public Handler Handler { get; private set; }
         public static MyActivity CurrentActivity { get; private set; }
         public static Android.Content.Context CurrentContext { get; private set; }
@@ -24,14 +25,17 @@ namespace TouchController.activity
         protected override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
-            // A new handler is added on every OnCreate and never removed, so each created screen
-            // logs an error once more.
-            AndroidEnvironment.UnhandledExceptionRaiser += (o, e) =>
+            // The handler is added by the first screen created only, so an error is logged once.
+            if (!exceptionLogAdded)
             {
-                DevExtHelper.Log("-----------------{0}------------------", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
-                DevExtHelper.Log(e.Exception.Message);
-                DevExtHelper.Log(e.Exception.StackTrace);
-            };
+                exceptionLogAdded = true;
+                AndroidEnvironment.UnhandledExceptionRaiser += (o, e) =>
+                {
+                    DevExtHelper.Log("-----------------{0}------------------", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
+                    DevExtHelper.Log(e.Exception.Message);
+                    DevExtHelper.Log(e.Exception.StackTrace);
+                };
+            }
             Handler = new Handler();
         }
         protected override void OnResume()

@@ -160,15 +160,16 @@ namespace TouchController.ui
             }
         }
         /// <summary>
-        /// On focus loss the typed text is parsed and clamped; unparsable text leaves 0 from
-        /// TryParse, which is then clamped into range, e.g. "abc" with range -10..10 gives 0.0.
+        /// On focus loss the typed text is parsed and clamped; unparsable text keeps the current
+        /// value.
         /// </summary>
         private void ValueTextBox_FocusChange(object sender, View.FocusChangeEventArgs e)
         {
             if (!txtValue.HasFocus)
             {
                 float value = slValue.CurrentValue;
-                float.TryParse(txtValue.Text, out value);
+                if (!float.TryParse(txtValue.Text, out value))
+                    value = slValue.CurrentValue;
                 value = Math.Min(MaxValue, Math.Max(MinValue, value));
                 slValue.CurrentValue = value;
                 // Written back from the slider so the box shows the value the slider actually
@@ -178,7 +179,7 @@ namespace TouchController.ui
 
                 if (inputMethodManager.IsActive)
                 {
-                    inputMethodManager.ToggleSoftInput(0, Android.Views.InputMethods.HideSoftInputFlags.NotAlways);
+                    inputMethodManager.HideSoftInputFromWindow(txtValue.WindowToken, 0);
                 }
             }
         }

@@ -194,7 +194,7 @@ namespace TouchController.ui
         }
         /// <summary>
         /// Priority drags raise the gain thumb events, so listeners see one pair of events for
-        /// either slider.
+        /// either slider. Release sends the final priority, as it does the final gain.
         /// </summary>
         private void SlPR_ThumbDown(object sender, EventArgs e)
         {
@@ -205,6 +205,12 @@ namespace TouchController.ui
         }
         private void SlPR_ThumbUp(object sender, EventArgs e)
         {
+            if (!reseting && Mixer != null)
+            {
+                Mixer.Mixer.Priority = (UInt16)slPR.CurrentValue;
+                FrameBuild.UpdateAm(CSysMess.CurDevRow, Mixer);
+                lastTime = DateTime.Now;
+            }
             if (GainThumbUp != null)
             {
                 GainThumbUp(this, null);
@@ -271,7 +277,8 @@ namespace TouchController.ui
             if (!PRText.HasFocus)
             {
                 float value = slPR.CurrentValue;
-                float.TryParse(PRText.Text, out value);
+                if (!float.TryParse(PRText.Text, out value))
+                    value = slPR.CurrentValue;
                 // Priority is shown without decimals and later cast to UInt16, so the range is
                 // expected to be non-negative.
                 value = Math.Min(MaxPR, Math.Max(MinPR, value));
@@ -281,7 +288,7 @@ namespace TouchController.ui
 
                 if (inputMethodManager.IsActive)
                 {
-                    inputMethodManager.ToggleSoftInput(0, Android.Views.InputMethods.HideSoftInputFlags.NotAlways);
+                    inputMethodManager.HideSoftInputFromWindow(PRText.WindowToken, 0);
                 }
             }
         }
@@ -290,9 +297,9 @@ namespace TouchController.ui
             if (!ValueText.HasFocus)
             {
                 float value = slGain.CurrentValue;
-                // Unparsable text yields 0 before clamping, e.g. "x" with range -60..12 gives 0.0
-                // dB.
-                float.TryParse(ValueText.Text, out value);
+                // Unparsable text keeps the current gain.
+                if (!float.TryParse(ValueText.Text, out value))
+                    value = slGain.CurrentValue;
                 value = Math.Min(MaxGain, Math.Max(MinGain, value));
                 slGain.CurrentValue = value;
                 ValueText.Text = string.Format("{0:f1} dB", slGain.CurrentValue);
@@ -300,7 +307,7 @@ namespace TouchController.ui
 
                 if (inputMethodManager.IsActive)
                 {
-                    inputMethodManager.ToggleSoftInput(0, Android.Views.InputMethods.HideSoftInputFlags.NotAlways);
+                    inputMethodManager.HideSoftInputFromWindow(ValueText.WindowToken, 0);
                 }
             }
             else

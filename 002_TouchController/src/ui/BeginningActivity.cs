@@ -37,6 +37,8 @@ namespace TouchController.ui
 
         public static int ScreenHeight { get; private set; }
 
+        private bool loading;
+
         protected override void OnCreate(Android.OS.Bundle bundle)
         {
             base.OnCreate(bundle);
@@ -69,16 +71,19 @@ namespace TouchController.ui
         {
             base.OnResume();
             ResetStyle();
-            // Loading runs on a pool thread to keep XML parsing off the UI thread; Init then posts
-            // back to the main thread for navigation.
+            // Loading runs once, on a pool thread to keep XML parsing off the UI thread; Init then
+            // posts back to the main thread for navigation.
+            if (loading)
+                return;
+            loading = true;
             ThreadPool.QueueUserWorkItem(obj =>
             {
                 Init();
             });
         }
         /// <summary>
-        /// Runs on every resume, so the CSysMess tables are rebuilt each time rather than loaded
-        /// only once.
+        /// Runs on the first resume of each splash, so the CSysMess tables are rebuilt each time
+        /// the app starts.
         /// </summary>
         public void Init()
         {

@@ -459,9 +459,10 @@ namespace TouchController.ui
                 {
                     val = SeekBar.GetProgressFromValue(val);
 
-                    // If parsing fails, val becomes 0. In percent mode the text is a percent of
-                    // the range, e.g. 50 maps to the middle of MinValue..MaxValue.
-                    float.TryParse(ValueText.Text, out val);
+                    // If parsing fails, the shown percent is kept. In percent mode the text is a
+                    // percent of the range, e.g. 50 maps to the middle of MinValue..MaxValue.
+                    if (!float.TryParse(ValueText.Text, out val))
+                        val = SeekBar.Progress / 100f;
                     val = SeekBar.GetValueFromProgress((int)(val * 100));
                     // The typed value is clamped to the fader range before it is applied, then
                     // re-shown in the canonical one-decimal format.
@@ -471,7 +472,8 @@ namespace TouchController.ui
                 }
                 else
                 {
-                    float.TryParse(ValueText.Text, out val);
+                    if (!float.TryParse(ValueText.Text, out val))
+                        val = SeekBar.CurrentValue;
                     val = Math.Min(MaxValue, Math.Max(MinValue, val));
                     SeekBar.CurrentValue = val;
                     ValueText.Text = string.Format("{0:f1} dB", SeekBar.CurrentValue);
@@ -481,7 +483,7 @@ namespace TouchController.ui
                 Android.Views.InputMethods.InputMethodManager imm = (Android.Views.InputMethods.InputMethodManager)this.Context.GetSystemService(Context.InputMethodService);
                 if (imm.IsActive) //isOpen若返回true，则表示输入法打开
                 {
-                    imm.ToggleSoftInput(0, Android.Views.InputMethods.HideSoftInputFlags.NotAlways);
+                    imm.HideSoftInputFromWindow(ValueText.WindowToken, 0);
                 }
             }
             else

@@ -264,12 +264,13 @@ namespace TouchController.ui
                 float value = SeekBar.CurrentValue;
                 if (ShowPercent)
                 {
-                    // This result is overwritten on the next line. When parsing fails, TryParse
-                    // sets value to 0, so unreadable text commits as 0 %.
+                    // This result is overwritten on the next line. When parsing fails, the shown
+                    // percent is kept.
                     value = SeekBar.GetProgressFromValue(value);
 
 
-                    float.TryParse(ValueText.Text, out value);
+                    if (!float.TryParse(ValueText.Text, out value))
+                        value = SeekBar.Progress / 100f;
                     // The typed percentage is scaled by 100 into progress steps, for example
                     // "37.5" becomes progress 3750, and then mapped back to a gain.
                     value = SeekBar.GetValueFromProgress((int)(value * 100));
@@ -280,20 +281,21 @@ namespace TouchController.ui
                 }
                 else
                 {
-                    // Unparseable text becomes 0 dB, which the next line clamps into the range and
-                    // commits.
-                    float.TryParse(ValueText.Text, out value);
+                    // Unparseable text keeps the current gain; a number is clamped into the range
+                    // and committed.
+                    if (!float.TryParse(ValueText.Text, out value))
+                        value = SeekBar.CurrentValue;
                     value = (float)Math.Min(MaxValue, Math.Max(MinValue, value));
                     SeekBar.CurrentValue = value;
                     ValueText.Text = string.Format("{0:f1} dB", SeekBar.CurrentValue);
                 }
 
                 InputMethodManager inputMethodManager = (InputMethodManager)Context.GetSystemService(Context.InputMethodService);
-                // The input method is toggled rather than hidden outright, so this only closes the
-                // keyboard while it is showing.
+                // The keyboard of this window is hidden outright; toggling it would show it when
+                // it is already hidden.
                 if (inputMethodManager.IsActive)
                 {
-                    inputMethodManager.ToggleSoftInput(0, HideSoftInputFlags.NotAlways);
+                    inputMethodManager.HideSoftInputFromWindow(ValueText.WindowToken, 0);
                 }
             }
         }

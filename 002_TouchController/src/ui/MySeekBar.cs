@@ -213,10 +213,6 @@ namespace TouchController.ui
                 case MotionEventActions.Up:     //鼠标抬起
                     if (isdown)
                     {
-                        if (ThumbUp != null)
-                        {
-                            ThumbUp(this, null);
-                        }
                         // isup is set before Progress so the revert guard accepts the final
                         // position.
                         isup = true;
@@ -224,6 +220,11 @@ namespace TouchController.ui
                         // The touch X maps to the whole width, clamped to 0..Max, e.g. X = Width/2
                         // gives Max/2.
                         Progress = Math.Max(Math.Min((int)(Max * X / Width), Max), 0);
+                        // Raised once the final position is set, so the release sends that value.
+                        if (ThumbUp != null)
+                        {
+                            ThumbUp(this, null);
+                        }
                     }
                     else
                     {

@@ -206,13 +206,13 @@ namespace TouchController.ui
                     canvas.DrawText(scaleText, tickbar.Width - padding_text + 3, x + AppResource.mScaleValueSize / 2, AppResource.mScaleValuePaint);
                 }
 
-                if (lastscale == MaxValue)
+                if (lastscale >= (int)MaxValue)
                 {
                     break;
                 }
-                // The last step is clamped to MaxValue so the top tick is always drawn and the
-                // loop ends. If TickStep is 0 or below, the loop never ends unless the first value
-                // already equals MaxValue.
+                // The last step is clamped to the whole part of MaxValue so the top tick is always
+                // drawn and the loop ends. If TickStep is 0 or below, the loop never ends unless
+                // the first value already reaches it.
                 if (lastscale + TickStep > MaxValue)
                 {
                     lastscale = (int)MaxValue;
@@ -319,11 +319,12 @@ namespace TouchController.ui
 
                     if (isdown)
                     {
-                        ThumbUp?.Invoke(this, null);
                         isup = true;
                         isdown = false;
                         // Y is mapped to progress with the top as Max, then clamped to 0..Max.
                         Progress = Math.Max(Math.Min(Max - ((int)(Max * e.GetY() / Height)), Max), 0);
+                        // Raised once the final position is set, so the release sends that value.
+                        ThumbUp?.Invoke(this, null);
                     }
                     else
                     {
