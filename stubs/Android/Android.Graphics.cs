@@ -206,6 +206,13 @@ namespace Android.Graphics
         {
             return new Bitmap(dstWidth, dstHeight);
         }
+
+        /// <summary>
+        /// The stand-in holds no pixels, so there is nothing to free.
+        /// </summary>
+        public void Recycle()
+        {
+        }
     }
 
     public static class BitmapFactory

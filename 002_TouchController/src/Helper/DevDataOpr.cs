@@ -307,6 +307,7 @@ namespace TouchController.Helper
             {
                 return false;
             }
+            _tempDicList.Clear();
             DataRow fistdr = null;
             int dddd = 0;
             if (drs == null)
@@ -743,10 +744,8 @@ namespace TouchController.Helper
                 {
                     dm.ChannelNames[key].Chanel_Name_Set = (Chanel_Name_Set)arc.OutChannelNameList[goutCount].Chanel_Name_Set.Clone();
                 }
-                if (dm.GainList.ContainsKey(key))
+                if (dm.GainList.ContainsKey(key) && arc.OutGainList[goutCount] != null)
                 {
-                    // Unlike names, this does not check for a null slot, so an output with no gain
-                    // in the archive throws here.
                     dm.GainList[key].Gain = (Gain)arc.OutGainList[goutCount].Gain.Clone();
                 }
                 goutCount++;
@@ -754,7 +753,7 @@ namespace TouchController.Helper
             int ginCount = 0;
             foreach (var key in dm.InputNames.Keys)
             {
-                if (dm.GainList.ContainsKey(key))
+                if (dm.GainList.ContainsKey(key) && arc.InGainList[ginCount] != null)
                 {
                     dm.GainList[key].Gain = (Gain)arc.InGainList[ginCount].Gain.Clone();
                 }

@@ -238,7 +238,7 @@ namespace TouchController.ui
             int bgWidth = 3;
             // The upper part of the track, drawn with mRectPaint1, shrinks as Progress rises. The
             // rest down to the bottom uses mRectPaint2.
-            int bg1Height = (this.Height - w / 2) * (Max - Progress) / Max;
+            int bg1Height = (this.Height - w) * (Max - Progress) / Max;
             int bg2Height = Height - w / 2;
             canvas.DrawRect(new Rect(bgLeft, bgTop, bgLeft + bgWidth, bgTop + bg1Height), AppResource.mRectPaint1);
             canvas.DrawRect(new Rect(bgLeft, bgTop + bg1Height, bgLeft + bgWidth, bg2Height), AppResource.mRectPaint2);
@@ -415,7 +415,12 @@ namespace TouchController.ui
         public BitmapDrawable GetNewDrawable(int restId, int dstWidth, int dstHeight)
         {
 
-            Bitmap scaledBitmap = Bitmap.CreateScaledBitmap(BitmapFactory.DecodeResource(Context.Resources, restId), dstWidth, dstHeight, true);
+            Bitmap bitmap = BitmapFactory.DecodeResource(Context.Resources, restId);
+            Bitmap scaledBitmap = Bitmap.CreateScaledBitmap(bitmap, dstWidth, dstHeight, true);
+            if (scaledBitmap != bitmap)
+            {
+                bitmap.Recycle();
+            }
             BitmapDrawable d2 = new BitmapDrawable(scaledBitmap);
             // A density of 0 means none was set, so the display density is applied to avoid wrong
             // scaling.
