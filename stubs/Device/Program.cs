@@ -1,7 +1,7 @@
 // Stand-in for the real DSP devices: the console program. Reads commands from standard input
 // (save N NAME, devK save N NAME, unplug N, plug N, quit); when standard input ends it keeps
 // running until quit or Ctrl+C.
-//   dotnet run --project stubs/Device -- [--assets <path to 002_TouchController/Assets/xml>]
+//   dotnet run --project stubs/Device -- [--assets <path to TouchController/Assets/xml>]
 using System;
 using System.Threading;
 

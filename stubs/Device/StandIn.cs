@@ -35,11 +35,11 @@ namespace Device
             foreach (string start in new[] { Directory.GetCurrentDirectory(), AppContext.BaseDirectory })
                 for (var dir = new DirectoryInfo(start); dir != null; dir = dir.Parent)
                 {
-                    string p = Path.Combine(dir.FullName, "002_TouchController", "Assets", "xml");
+                    string p = Path.Combine(dir.FullName, "TouchController", "Assets", "xml");
                     if (File.Exists(Path.Combine(p, "DevListData.xml")))
                         return p;
                 }
-            throw new DirectoryNotFoundException("002_TouchController/Assets/xml not found; pass --assets <dir>");
+            throw new DirectoryNotFoundException("TouchController/Assets/xml not found; pass --assets <dir>");
         }
 
         /// <summary>Starts the devices (tables from assetsDir, or found when null); throws when a port is taken.</summary>
