@@ -84,9 +84,9 @@ namespace DevOperate
             // Only an empty string is rejected here; null reaches the reader and throws.
             if (xmlString == "")
                 return null;
-            System.IO.TextReader stream = new System.IO.StringReader(xmlString);
+            System.IO.TextReader reader = new System.IO.StringReader(xmlString);
             DataSet ds = new DataSet();
-            ds.ReadXml(stream);
+            ds.ReadXml(reader);
 
             if (ds != null && ds.Tables.Count > 0)
                 return ds.Tables[0];
@@ -111,10 +111,10 @@ namespace DevOperate
                 // reused; an empty table gives 1 as well.
                 for (int i = 0; i < dt.Rows.Count; i++)
                 {
-                    int num = DataOpr.ToInt32(dt.Rows[i][filedName], 0);
-                    if (num > InitNum)
+                    int rowNum = DataOpr.ToInt32(dt.Rows[i][filedName], 0);
+                    if (rowNum > InitNum)
                     {
-                        InitNum = num;
+                        InitNum = rowNum;
                     }
                 }
                 InitNum++;
@@ -177,7 +177,7 @@ namespace DevOperate
             while (LowerIndex != UpperIndex)
             {
                 int TempIndex = (UpperIndex + LowerIndex) / 2;
-                int CompareSum = UpperIndex - LowerIndex;
+                int span = UpperIndex - LowerIndex;
                 int thisValue = (int)array[TempIndex];
                 if (targetNum == thisValue)
                 {
@@ -191,21 +191,21 @@ namespace DevOperate
                 {
                     UpperIndex = TempIndex;
                 }
-                if (CompareSum <= 1)
+                if (span <= 1)
                 {
                     break;
                 }
             }
-            int iLow = (int)array[UpperIndex];
-            int iUp = (int)array[LowerIndex];
+            int upperValue = (int)array[UpperIndex];
+            int lowerValue = (int)array[LowerIndex];
 
             int uDataRes;
             // Compares half the gap between the two neighbours with the target's distance from the
             // upper one, e.g. neighbours 10 and 20 with target 17 gives 20.
-            if (Math.Abs((iLow - iUp) / 2) <= Math.Abs(iLow - targetNum))
-                uDataRes = iUp;
+            if (Math.Abs((upperValue - lowerValue) / 2) <= Math.Abs(upperValue - targetNum))
+                uDataRes = lowerValue;
             else
-                uDataRes = iLow;
+                uDataRes = upperValue;
             return uDataRes;
 
         }

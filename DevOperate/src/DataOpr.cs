@@ -11,8 +11,7 @@ namespace DevOperate
 	{
 		public static char GetDecimalPoint()
 		{
-			char pint = '.';
-			return pint;
+			return '.';
 		}
 		public static int GetDecimalDigits(this double num)
 		{

@@ -11,7 +11,7 @@ namespace DevOperate
         /// Appends one formatted line to log_tc.txt on external storage and echoes it to the
         /// console; this needs storage permission.
         /// </summary>
-        public static void Log(this string fmt, params object[] obj)
+        public static void Log(this string fmt, params object[] args)
         {
             string logPath = Android.OS.Environment.ExternalStorageDirectory.Path + "/log_tc.txt";
             
@@ -27,7 +27,7 @@ namespace DevOperate
                 using (StreamWriter writer = new StreamWriter(logFile))
                 {
                     logFile.Seek(0, SeekOrigin.End);
-                    var msg = string.Format(fmt, obj);
+                    var msg = string.Format(fmt, args);
                     writer.WriteLine(msg);
                     Console.WriteLine(msg);
                 }

@@ -85,8 +85,7 @@ namespace DevOperate
             string unit = DataOpr.ToString(dr["unit"], "{0}", "");
             string ip = netDev == null ? "(no ip)" : netDev.IP;
             string name = (netDev == null) ? dr["unit"].ToString() : DataOpr.ToString(dr["devname"], "{0}", "");
-            string shownanme = string.Format("<{0}> {1} - {2}", dr["xh"].ToString(), name, ip);
-            return shownanme;
+            return string.Format("<{0}> {1} - {2}", dr["xh"].ToString(), name, ip);
         }
 
         public static string GetDeviceDevName(DataRow dr)
@@ -204,17 +203,17 @@ namespace DevOperate
             DataRow[] autoRow = defVarDt.Select("module='AutoMix_In_Set' and parmname='Auto'");
             DataRow[] muteRow = defVarDt.Select("module='AutoMix_In_Set' and parmname='Mute'");
             DataRow[] preGainRow = defVarDt.Select("module='AutoMix_In_Set' and parmname='Pre_Gain'");
-            DataRow[] proRow = defVarDt.Select("module='AutoMix_In_Set' and parmname='Priority'");
+            DataRow[] priorityRow = defVarDt.Select("module='AutoMix_In_Set' and parmname='Priority'");
             int i = 0;
             foreach (DataRow row in rowArr)
             {
-                ProAutoMix_In_Set proGain = new ProAutoMix_In_Set();
-                proGain.DevModule.Index = Convert.ToUInt16(row["mdindex"].ToString());
-                proGain.Mixer.Mute = Convert.ToByte(muteRow[0]["defvalue"].ToString());
-                proGain.Mixer.Auto = Convert.ToByte(autoRow[0]["defvalue"].ToString());
-                proGain.Mixer.Priority = Convert.ToUInt16(proRow[0]["defvalue"].ToString());
-                proGain.Mixer.Pre_Gain = (float)(Convert.ToDecimal(preGainRow[0]["defvalue"].ToString(), CultureInfo.InvariantCulture));
-                proAutoMix_In_Sets.Add(row["channel"].ToString(), proGain);
+                ProAutoMix_In_Set autoMixIn = new ProAutoMix_In_Set();
+                autoMixIn.DevModule.Index = Convert.ToUInt16(row["mdindex"].ToString());
+                autoMixIn.Mixer.Mute = Convert.ToByte(muteRow[0]["defvalue"].ToString());
+                autoMixIn.Mixer.Auto = Convert.ToByte(autoRow[0]["defvalue"].ToString());
+                autoMixIn.Mixer.Priority = Convert.ToUInt16(priorityRow[0]["defvalue"].ToString());
+                autoMixIn.Mixer.Pre_Gain = (float)(Convert.ToDecimal(preGainRow[0]["defvalue"].ToString(), CultureInfo.InvariantCulture));
+                proAutoMix_In_Sets.Add(row["channel"].ToString(), autoMixIn);
                 i++;
             }
             return proAutoMix_In_Sets;
@@ -224,21 +223,21 @@ namespace DevOperate
         private static Dictionary<string, ProCameraChannelSet> InlitCameraChannelSet(DataTable mdDt, DataTable defVarDt)
         {
             Dictionary<string, ProCameraChannelSet> proCameraChInfoes = new Dictionary<string, ProCameraChannelSet>();
-            DataRow[] rowGains = mdDt.Select("module='CAMERA_CH_SET'");
+            DataRow[] channelRows = mdDt.Select("module='CAMERA_CH_SET'");
             DataRow[] protocolRows = defVarDt.Select("module='CAMERA_CH_SET' and parmname='Protocol'");
             DataRow[] priorityRows = defVarDt.Select("module='CAMERA_CH_SET' and parmname='Priority'");
             DataRow[] presetPositionRows = defVarDt.Select("module='CAMERA_CH_SET' and parmname='Preset_Position'");
             DataRow[] cameraAddrRows = defVarDt.Select("module='CAMERA_CH_SET' and parmname='Camera_Address'");
             int i = 0;
-            foreach (DataRow row in rowGains)
+            foreach (DataRow row in channelRows)
             {
-                ProCameraChannelSet proGain = new ProCameraChannelSet();
-                proGain.DevModule.Index = Convert.ToUInt16(row["mdindex"].ToString());
-                proGain.CameraChannelSet.Priority = Convert.ToByte(priorityRows[0]["defvalue"].ToString());
-                proGain.CameraChannelSet.Protocol = Convert.ToByte(protocolRows[0]["defvalue"].ToString());
-                proGain.CameraChannelSet.Preset_Position = Convert.ToByte(presetPositionRows[0]["defvalue"].ToString());
-                proGain.CameraChannelSet.Camera_Address = Convert.ToByte(cameraAddrRows[0]["defvalue"].ToString());
-                proCameraChInfoes.Add(row["channel"].ToString(), proGain);
+                ProCameraChannelSet channelSet = new ProCameraChannelSet();
+                channelSet.DevModule.Index = Convert.ToUInt16(row["mdindex"].ToString());
+                channelSet.CameraChannelSet.Priority = Convert.ToByte(priorityRows[0]["defvalue"].ToString());
+                channelSet.CameraChannelSet.Protocol = Convert.ToByte(protocolRows[0]["defvalue"].ToString());
+                channelSet.CameraChannelSet.Preset_Position = Convert.ToByte(presetPositionRows[0]["defvalue"].ToString());
+                channelSet.CameraChannelSet.Camera_Address = Convert.ToByte(cameraAddrRows[0]["defvalue"].ToString());
+                proCameraChInfoes.Add(row["channel"].ToString(), channelSet);
                 i++;
             }
             return proCameraChInfoes;
@@ -247,15 +246,15 @@ namespace DevOperate
         private static ProCameraFunctionSet InlitCameraFunctionSet(DataTable mdDt, DataTable defVarDt)
         {
             ProCameraFunctionSet cameraFunctionSet;
-            DataRow[] rowGains = mdDt.Select("module='CAMERA_FUN_SET'");
-            if (rowGains.Length == 0)
+            DataRow[] moduleRows = mdDt.Select("module='CAMERA_FUN_SET'");
+            if (moduleRows.Length == 0)
             {
                 return null;
             }
             else
             {
                 cameraFunctionSet = new ProCameraFunctionSet();
-                cameraFunctionSet.DevModule.Index = Convert.ToUInt16(rowGains[0]["mdindex"].ToString());
+                cameraFunctionSet.DevModule.Index = Convert.ToUInt16(moduleRows[0]["mdindex"].ToString());
             }
             DataRow[] thrdRows = defVarDt.Select("module='CAMERA_FUN_SET' AND parmname='Thrd'");
             cameraFunctionSet.CameraFuncSet.Thrd = (float)(Convert.ToDecimal(thrdRows[0]["defvalue"].ToString(), CultureInfo.InvariantCulture));
@@ -273,15 +272,15 @@ namespace DevOperate
         private static ProCameraStatusRead InlitCameraStatusRead(DataTable mdDt, DataTable defVarDt)
         {
             ProCameraStatusRead cameraStatusRead;
-            DataRow[] rowGains = mdDt.Select("module='CAMERA_READ'");
-            if (rowGains.Length == 0)
+            DataRow[] moduleRows = mdDt.Select("module='CAMERA_READ'");
+            if (moduleRows.Length == 0)
             {
                 return null;
             }
             else
             {
                 cameraStatusRead = new ProCameraStatusRead();
-                cameraStatusRead.DevModule.Index = Convert.ToUInt16(rowGains[0]["mdindex"].ToString());
+                cameraStatusRead.DevModule.Index = Convert.ToUInt16(moduleRows[0]["mdindex"].ToString());
             }
             DataRow[] aChannelRows = defVarDt.Select("module='CAMERA_READ' AND parmname='Act_Channel'");
             cameraStatusRead.CameraStatusRead.Act_Channel = Convert.ToByte(aChannelRows[0]["defvalue"].ToString());
@@ -293,17 +292,17 @@ namespace DevOperate
 
         private static ProAutoMix_Out_Set InlitAutoMixOut(DataTable mdDt, DataTable defVarDt)
         {
-            DataRow[] rowGains = mdDt.Select("module='AutoMix_Out_Set'");
-            ProAutoMix_Out_Set gain = new ProAutoMix_Out_Set();
-            gain.DevModule.Index = Convert.ToUInt16(rowGains[0]["mdindex"].ToString());
+            DataRow[] moduleRows = mdDt.Select("module='AutoMix_Out_Set'");
+            ProAutoMix_Out_Set autoMixOut = new ProAutoMix_Out_Set();
+            autoMixOut.DevModule.Index = Convert.ToUInt16(moduleRows[0]["mdindex"].ToString());
 
             DataRow[] responseTimeRows = defVarDt.Select("module='AutoMix_Out_Set' AND parmname='Response_Time'");
-            gain.Mixer.ResponseTime = Convert.ToUInt16(responseTimeRows[0]["defvalue"].ToString());
+            autoMixOut.Mixer.ResponseTime = Convert.ToUInt16(responseTimeRows[0]["defvalue"].ToString());
             DataRow[] outGainRows = defVarDt.Select("module='AutoMix_Out_Set' AND parmname='Out_Gain'");
-            gain.Mixer.Out_Gain = (float)(Convert.ToDecimal((outGainRows[0]["defvalue"].ToString()), CultureInfo.InvariantCulture));
+            autoMixOut.Mixer.Out_Gain = (float)(Convert.ToDecimal((outGainRows[0]["defvalue"].ToString()), CultureInfo.InvariantCulture));
             DataRow[] slopeRows = defVarDt.Select("module='AutoMix_Out_Set' AND parmname='Slope'");
-            gain.Mixer.Slope = (float)(Convert.ToDecimal(slopeRows[0]["defvalue"].ToString(), CultureInfo.InvariantCulture));
-            return gain;
+            autoMixOut.Mixer.Slope = (float)(Convert.ToDecimal(slopeRows[0]["defvalue"].ToString(), CultureInfo.InvariantCulture));
+            return autoMixOut;
         }
 
         /// <summary>
@@ -400,17 +399,17 @@ namespace DevOperate
                 ProChanel_Name_Set proChanelNameSet = new ProChanel_Name_Set();
                 // The digits that end the channel are its number, so "In12" gives 12, and a channel
                 // that does not end in a digit throws.
-                int num = int.Parse(System.Text.RegularExpressions.Regex.Match(rowChannl, @"\d+$").Value);
+                int channelNo = int.Parse(System.Text.RegularExpressions.Regex.Match(rowChannl, @"\d+$").Value);
                 if (row["channel"].ToString().Contains("In"))
                 {
                     // Number 0 becomes "IN A" and outputs are numbered from one, so 0 becomes
                     // "OUT 1"; the text is padded with NUL characters to 8 chars.
-                    proChanelNameSet.Chanel_Name_Set.Name = ("IN "+((char)(num + 65))).PadRight(8, '\0').ToCharArray();
+                    proChanelNameSet.Chanel_Name_Set.Name = ("IN "+((char)(channelNo + 65))).PadRight(8, '\0').ToCharArray();
                    
                 }
                 else
                 {
-                    proChanelNameSet.Chanel_Name_Set.Name = ("OUT " + (num + 1)).PadRight(8, '\0').ToCharArray();
+                    proChanelNameSet.Chanel_Name_Set.Name = ("OUT " + (channelNo + 1)).PadRight(8, '\0').ToCharArray();
                    
                 }
                 proChanelNameSet.DevModule.Index = Convert.ToUInt16(row["mdindex"].ToString());
@@ -428,7 +427,7 @@ namespace DevOperate
         /// <returns></returns>
         public static float GetValidValue(float value, string symbol)
         {
-            float orign_vaule = value;
+            float originalValue = value;
             float resultVal;
             while(true)         // 解决android错误
             {
@@ -437,7 +436,7 @@ namespace DevOperate
                 uint x = (uint)Math.Round((20000 / (value * Math.Log(10))));
                 resultVal = Convert.ToSingle(Math.Round(20000 / (x * Math.Log(10))));
 
-                if (resultVal == orign_vaule - 1 || resultVal == orign_vaule + 1)
+                if (resultVal == originalValue - 1 || resultVal == originalValue + 1)
                 {
                     if (symbol == "+")
                     {

@@ -10,11 +10,11 @@ namespace DevOperate
 		private static Random random;
 
 		/// <summary>
-		/// Returns a value in [0, i), or 0 when i is not positive.
+		/// Returns a value in [0, max), or 0 when max is not positive.
 		/// </summary>
-		public static int Ramdom(int i)
+		public static int Ramdom(int max)
 		{
-			if (i <= 0)
+			if (max <= 0)
 			{
 				return 0;
 			}
@@ -22,7 +22,7 @@ namespace DevOperate
 			{
 				random = new Random(System.Guid.NewGuid().GetHashCode());
 			}
-			return random.Next(i);
+			return random.Next(max);
 		}
 	}
 }

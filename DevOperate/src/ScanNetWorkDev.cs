@@ -107,17 +107,17 @@ namespace DevOperate
 
         }
 
-        public void StartReceive(string ip)
+        public void StartReceive(string key)
         {
             if (debug)
-                SetText("Start Receive " + ip);
+                SetText("Start Receive " + key);
             try
             {
                 UdpClient my_socket;
                 lock (my_socketList)
-                    my_socket = my_socketList[ip];
+                    my_socket = my_socketList[key];
                 if (my_socket != null)
-                    my_socket.BeginReceive(new AsyncCallback(ReceiveSocketArgs_Completed), ip);
+                    my_socket.BeginReceive(new AsyncCallback(ReceiveSocketArgs_Completed), key);
             }
             catch (Exception ex)
             {
@@ -131,10 +131,10 @@ namespace DevOperate
             {
                 // get local IP
                 Java.Net.InetAddress localIP = null;
-                Java.Util.IEnumeration ip4 = Java.Net.NetworkInterface.NetworkInterfaces;
-                while (ip4.HasMoreElements)
+                Java.Util.IEnumeration interfaces = Java.Net.NetworkInterface.NetworkInterfaces;
+                while (interfaces.HasMoreElements)
                 {
-                    var nwInterface = (Java.Net.NetworkInterface)ip4.NextElement();
+                    var nwInterface = (Java.Net.NetworkInterface)interfaces.NextElement();
                     var addresses = nwInterface.InetAddresses;
                     while (addresses.HasMoreElements)
                     {
@@ -162,8 +162,8 @@ namespace DevOperate
                 for (var i = 0; i < macaddress.Length; i++)
                 {
                     var b = macaddress[i];
-                    var mac_byte = i == macaddress.Length - 1 ? "{0:X2}" : "{0:X2}:";
-                    builder.Append(string.Format(mac_byte, b));
+                    var format = i == macaddress.Length - 1 ? "{0:X2}" : "{0:X2}:";
+                    builder.Append(string.Format(format, b));
                 }
                 return builder.ToString();
             }
@@ -288,14 +288,13 @@ namespace DevOperate
         /// </summary>
         public void ScanStart()
         {
-            byte[] cmdbuffer = null;
-            cmdbuffer = new byte[] { 255, 1, 1, 2 };
+            byte[] cmdbuffer = new byte[] { 255, 1, 1, 2 };
             ScanStart(cmdbuffer);
-            byte[] buffer1 = new byte[17];
+            byte[] flagFrame = new byte[17];
             var flagBytes = System.Text.Encoding.Default.GetBytes("CH9121_CFG_FLAG");
-            Buffer.BlockCopy(flagBytes, 0, buffer1, 0, flagBytes.Length);
-            buffer1[16] = 0x04;
-            ScanStart(buffer1);
+            Buffer.BlockCopy(flagBytes, 0, flagFrame, 0, flagBytes.Length);
+            flagFrame[16] = 0x04;
+            ScanStart(flagFrame);
         }
 
         public void ScanStart(byte[] buffer, int port = -1)
@@ -308,25 +307,25 @@ namespace DevOperate
                 // Keys are "ip:port"; the text before ':' is compared with the current Wi-Fi
                 // address so stale sockets from another network are skipped.
                 lock (my_socketList)
-                foreach (string netIP in my_socketList.Keys)
+                foreach (string key in my_socketList.Keys)
                 {
-                    if (LocalIP.Trim() != netIP.Substring(0, netIP.IndexOf(":")))
+                    if (LocalIP.Trim() != key.Substring(0, key.IndexOf(":")))
                         continue;
-                    UdpClient my_socket = my_socketList[netIP];
+                    UdpClient my_socket = my_socketList[key];
                     if (my_socket == null)
                     {
                         // port == -1 sends on every matching socket; otherwise the port is matched
                         // as a substring of the key.
-                        if (port == -1 || netIP.Contains(port.ToString()))
+                        if (port == -1 || key.Contains(port.ToString()))
                         {
                             IPEndPoint SendEndP = null;
                             // The local port in the key selects the broadcast destination: 11022
                             // sends to port 1500, 60000 sends to port 50000.
-                            if (netIP.Contains(LocalPort.ToString()))
+                            if (key.Contains(LocalPort.ToString()))
                             {
                                 SendEndP = m_RemoteEP;
                             }
-                            else if (netIP.Contains(QUALABEXLocalPort.ToString()))
+                            else if (key.Contains(QUALABEXLocalPort.ToString()))
                             {
                                 SendEndP = WCHm_RemoteEP;
                             }
@@ -340,14 +339,14 @@ namespace DevOperate
                         // consecutive probes.
                         lock (my_socket)
                         {
-                            if (port == -1 || netIP.Contains(port.ToString()))
+                            if (port == -1 || key.Contains(port.ToString()))
                             {
                                 IPEndPoint SendEndP = null;
-                                if (netIP.Contains(LocalPort.ToString()))
+                                if (key.Contains(LocalPort.ToString()))
                                 {
                                     SendEndP = m_RemoteEP;
                                 }
-                                else if (netIP.Contains(QUALABEXLocalPort.ToString()))
+                                else if (key.Contains(QUALABEXLocalPort.ToString()))
                                 {
                                     SendEndP = WCHm_RemoteEP;
                                 }
@@ -381,10 +380,9 @@ namespace DevOperate
                 int timeout = 150;
                 //发送Ping数据包
                 PingReply pingReply = ping.Send(DoNameOrIP, timeout, sendBytes, pingOption);
-                string strInfo = pingReply.Status.ToString();
                 // Only an ICMP Success status counts as reachable; a timeout after 150 ms or any
                 // exception gives false.
-                if (strInfo == "Success")
+                if (pingReply.Status.ToString() == "Success")
                 {
 
                     return true;
@@ -417,28 +415,25 @@ namespace DevOperate
             }
         }
 
-        private static String intToIp(int i)
+        private static String intToIp(int address)
         {
             // WifiManager stores the IPv4 address with the first octet in the lowest byte, so the
             // octets are read from low to high; for example 0x0101A8C0 gives 192.168.1.1.
-            return ((i) & 0xFF) + "." + ((i >> 8) & 0xFF) + "." + ((i >> 16) & 0xFF) + "." +
-                   ((i >> 24) & 0xFF);
+            return ((address) & 0xFF) + "." + ((address >> 8) & 0xFF) + "." + ((address >> 16) & 0xFF) + "." +
+                   ((address >> 24) & 0xFF);
         }
 
         public static string GetIP(Context context)
         {
 
             WifiManager wifi_service = (WifiManager)context.GetSystemService(Context.WifiService);
-            String strIP = "";
             // With Wi-Fi off the loopback address is returned, so no socket key opened under a
             // Wi-Fi address matches and ScanStart sends nothing.
             if (!wifi_service.IsWifiEnabled)
             {
                 return "127.0.0.1";
             }
-            strIP = intToIp(wifi_service.ConnectionInfo.IpAddress);
-
-            return strIP;
+            return intToIp(wifi_service.ConnectionInfo.IpAddress);
         }
 
     }
