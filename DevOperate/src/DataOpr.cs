@@ -13,11 +13,11 @@ namespace DevOperate
 		{
 			return '.';
 		}
-		public static int GetDecimalDigits(this double num)
+		public static int GetDecimalDigits(this double value)
 		{
 			// Splits on '.' only, so the count follows how double.ToString() renders the value in
 			// the current culture; e.g. 3.25 gives 2, and a whole number gives 0.
-			string[] arrD = num.ToString().Split(new[] { GetDecimalPoint() });
+			string[] arrD = value.ToString().Split(new[] { GetDecimalPoint() });
 			if (arrD.Length > 1)
 				return arrD[1].Length;
 			else
