@@ -82,8 +82,7 @@ namespace TouchController
         public override void SetLanguage()
         {
             base.SetLanguage();
-            String info = String.Format("{0}{1}", AppConfig.GetLanguageText("Global", "T000"), GetVersion());
-            txtVersion.Text = info;
+            txtVersion.Text = String.Format("{0}{1}", AppConfig.GetLanguageText("Global", "T000"), GetVersion());
 
         }
         /// <summary>
@@ -209,7 +208,7 @@ namespace TouchController
                     subDevice.SetPadding(DensityUtil.DipToPixel(this, 2), DensityUtil.DipToPixel(this, 3), DensityUtil.DipToPixel(this, 2), DensityUtil.DipToPixel(this, 3));
                     DeviceBox.AddItem(subDevice);
                 }
-                DeviceBox.SelectedItemChanged += Sb_SelectedItemChanged;
+                DeviceBox.SelectedItemChanged += DeviceBox_SelectedItemChanged;
                 this.PopupWin = new PopupWindow(DeviceBox, DensityUtil.DipToPixel(this, 200), ViewGroup.LayoutParams.WrapContent, true);
                 PopupWin.SetBackgroundDrawable(new ColorDrawable(Color.Argb(255, 32, 32, 32)));
                 PopupWin.OutsideTouchable = true;
@@ -229,7 +228,7 @@ namespace TouchController
         /// <summary>
         /// The item's Index holds the proId chosen in BtnNewDevice_Click.
         /// </summary>
-        void Sb_SelectedItemChanged(object sender, EventArgs e)
+        void DeviceBox_SelectedItemChanged(object sender, EventArgs e)
         {
             uint proType = (uint)((sender as FileItem).Index);
 
@@ -255,7 +254,7 @@ namespace TouchController
          /// Drops project rows with no tile in _deviceMap, so the table matches the list shown.
          /// They are collected first because a DataRowCollection cannot change while being read.
          /// </summary>
-         void Bn_Finished(TouchController.Helper.BuiltNet obj)
+         void Bn_Finished(TouchController.Helper.BuiltNet builtNet)
         {
             List<DataRow> list = new List<DataRow>();
             if (DevOperate.CSysMess.ProjectDt != null)
@@ -278,7 +277,7 @@ namespace TouchController
           
             onlineTest.Start();
             // Unsubscribed so the short-lived BuiltNet instance does not keep calling back.
-            obj.Finished -= Bn_Finished;
+            builtNet.Finished -= Bn_Finished;
         }
 
         private TouchController.Helper.DevDataOpr DevDataHelper
@@ -472,9 +471,7 @@ namespace TouchController
         {
             PackageManager manager = this.PackageManager;
             PackageInfo info = manager.GetPackageInfo(this.PackageName, 0);
-
-            String versionName = info.VersionName;
-            return versionName;
+            return info.VersionName;
         }
 
         void Item_RemoveClick(object sender, EventArgs e)

@@ -157,21 +157,21 @@ namespace TouchController.Helper
                     foreach (var item in d[cls])
                     {
                         var ctrl = item.Key;
-                        var it = type.GetProperty(ctrl);
-                        if (it != null)
+                        var ctrlInfo = type.GetProperty(ctrl);
+                        if (ctrlInfo != null)
                         {
-                            var c = it.GetValue(v);
+                            var c = ctrlInfo.GetValue(v);
                             if (c != null)
                             {
                                 foreach (var item2 in item.Value)
                                 {
                                     var prop = item2.Key;
-                                    var type1 = c.GetType().GetProperty(prop);
-                                    if (type1 != null)
+                                    var propInfo = c.GetType().GetProperty(prop);
+                                    if (propInfo != null)
                                     {
                                         // The table holds only strings, so a target property of
                                         // any other type makes SetValue throw.
-                                        type1.SetValue(c, item2.Value);
+                                        propInfo.SetValue(c, item2.Value);
                                     }
                                 }
                             }
@@ -206,10 +206,10 @@ namespace TouchController.Helper
                     foreach (var item in d[cls])
                     {
                         var ctrl = item.Key;
-                        var it = type.GetProperty(ctrl);
-                        if (it != null)
+                        var ctrlInfo = type.GetProperty(ctrl);
+                        if (ctrlInfo != null)
                         {
-                            var c = it.GetValue(v);
+                            var c = ctrlInfo.GetValue(v);
                             if (c == null)
                             {
                                 continue;
@@ -217,10 +217,10 @@ namespace TouchController.Helper
                             foreach (var item2 in item.Value)
                             {
                                 var prop = item2.Key;
-                                var type1 = c.GetType().GetProperty(prop);
-                                if (type1 != null)
+                                var propInfo = c.GetType().GetProperty(prop);
+                                if (propInfo != null)
                                 {
-                                    type1.SetValue(c, item2.Value);
+                                    propInfo.SetValue(c, item2.Value);
                                     // Toggling Checked twice and restoring it makes the button
                                     // redraw its label after TextOn or TextOff changes.
                                     if (c is Android.Widget.ToggleButton)

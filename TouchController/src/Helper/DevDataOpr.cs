@@ -29,7 +29,7 @@ namespace TouchController.Helper
         private bool _isAddFrame = false;
         private bool _isDisConect = false;
         private ReadMark _readMark = ReadMark.Read;
-        private byte _presentNo = 0;
+        private byte _presetNo = 0;
         /// <summary>
         /// Set to true to end a read without raising ReadDevFinished.
         /// </summary>
@@ -47,10 +47,10 @@ namespace TouchController.Helper
         /// </summary>
         private System.Timers.Timer tmTimeOut = new System.Timers.Timer();
         private DateTime lastTime = DateTime.Now;
-        private Queue<DataFrame> _tempDic = new Queue<DataFrame>();
+        private Queue<DataFrame> _frameQueue = new Queue<DataFrame>();
         private string _savePath = "";
         bool IsTimeOut = false;
-        private Dictionary<string, Queue<DataFrame>> _tempDicList = new Dictionary<string, Queue<DataFrame>>();
+        private Dictionary<string, Queue<DataFrame>> _frameQueues = new Dictionary<string, Queue<DataFrame>>();
 
         public DevDataOpr()
         {
@@ -121,19 +121,19 @@ namespace TouchController.Helper
                     if (_isAddFrame)
                     {
                         stopwatch.Restart();
-                        _tempDic = GetDevParam(dr, CFunIndex.F_ReadData, _presentNo, true);
-                        if (_presentNo != 0)
+                        _frameQueue = GetDevParam(dr, CFunIndex.F_ReadData, _presetNo, true);
+                        if (_presetNo != 0)
                         {
                             ProPresetLoad pro = new ProPresetLoad();
-                            pro.LoadNo = _presentNo;
+                            pro.LoadNo = _presetNo;
                             // The preset-load frame is queued last, after all parameter reads.
                             var frame = FrameBuild.BuildFrame(dr, pro, CFunIndex.F_ReadPreset);
-                            _tempDic.Enqueue(frame);
+                            _frameQueue.Enqueue(frame);
                         }
                         Queue<DataFrame> nq = new Queue<DataFrame>();
-                        while (_tempDic.Count > 0)
+                        while (_frameQueue.Count > 0)
                         {
-                            var frm = _tempDic.Dequeue();
+                            var frm = _frameQueue.Dequeue();
                             if (frm != null)
                             {
                                 nq.Enqueue(frm);
@@ -141,38 +141,38 @@ namespace TouchController.Helper
                         }
                         // Null frames from BuildFrame are dropped, so an empty queue means nothing
                         // is left to send.
-                        _tempDic.Clear();
-                        _tempDic = nq;
+                        _frameQueue.Clear();
+                        _frameQueue = nq;
                         _isAddFrame = false;
                         LoadingDialogUtils.CreateLoadingDialog("Loading");
                         isStart = true;
                     }
                     // An empty queue means the final acknowledgement has arrived, so the read is
                     // complete.
-                    if (_tempDic.Count == 0)
+                    if (_frameQueue.Count == 0)
                     {
                         if (!IsCancel)
                         {
                             // Device names come back padded with NUL characters, which are trimmed
                             // before storing.
-                            string str = string.Format("{0}", dm.DevName).Trim('\0').Trim();
-                            if (str != "")
+                            string devName = string.Format("{0}", dm.DevName).Trim('\0').Trim();
+                            if (devName != "")
                             {
-                                dr["devname"] = str;
+                                dr["devname"] = devName;
                             }
-                            string fqnames = String.Concat(dm.FactoryName.FactoryName.ToList<char>().ToArray()).Trim('\0').Trim();
-                            if (fqnames != "")
+                            string factoryName = String.Concat(dm.FactoryName.FactoryName.ToList<char>().ToArray()).Trim('\0').Trim();
+                            if (factoryName != "")
                             {
-                                dr["factoryname"] = fqnames;
+                                dr["factoryname"] = factoryName;
                             }
-                            if (_presentNo != 0)
+                            if (_presetNo != 0)
                             {
                                 dm.PresetIndex = 0;
-                                dm.CurrentPreset = _presentNo;
+                                dm.CurrentPreset = _presetNo;
                                 // The archive is taken from the values just read and stored as the
                                 // snapshot for that preset number.
                                 var arc = BuildArchive(dr);
-                                dm.Aarhive[_presentNo] = arc;
+                                dm.Aarhive[_presetNo] = arc;
                             }
                             IsRead = false;
                             stopwatch.Stop();
@@ -191,7 +191,7 @@ namespace TouchController.Helper
                     else
                     {
                         lastTime = DateTime.Now;
-                        FrameBuild.EnqueueDevFrame(key, _tempDic.Dequeue());
+                        FrameBuild.EnqueueDevFrame(key, _frameQueue.Dequeue());
                     }
                     // Starts the timeout only after the first frame has gone out, with lastTime
                     // set to that moment.
@@ -207,11 +207,11 @@ namespace TouchController.Helper
                 // Finishes the devices in key order; a device whose queue is empty is marked read
                 // before moving to the next.
                 case ReadMark.ReadAll:
-                    string[] strs = _tempDicList.Keys.ToArray();
+                    string[] strs = _frameQueues.Keys.ToArray();
                     Queue<DataFrame> q = new Queue<DataFrame>();
                     foreach (var item in strs)
                     {
-                        if(_tempDicList[item].Count==0)
+                        if(_frameQueues[item].Count==0)
                         {
                             foreach (DataRow row in CSysMess.ProjectDt.Rows)
                             {
@@ -222,11 +222,11 @@ namespace TouchController.Helper
                                 }
                             }
                         }
-                        if (_tempDicList[item].Count > 0)
+                        if (_frameQueues[item].Count > 0)
                         {
                             // The device's own queue is used directly, so the frames it dequeues
-                            // are removed from _tempDicList.
-                            q = _tempDicList[item];
+                            // are removed from _frameQueues.
+                            q = _frameQueues[item];
                             key = item;
                             break;
                         }
@@ -269,7 +269,7 @@ namespace TouchController.Helper
         /// A device is only read when it is online, not yet marked read, and has a non-empty cpuid
         /// other than "0"; otherwise it counts as finished at once.
         /// </summary>
-        public void BeginRead(DataRow dr, byte presentNum = 0)
+        public void BeginRead(DataRow dr, byte presetNum = 0)
         {
             DevMess dm = dr["mess"] as DevMess;
             if (dm==null)
@@ -281,12 +281,12 @@ namespace TouchController.Helper
             {
                 _readMark = ReadMark.Read;
                 _isAddFrame = true;
-                _presentNo = presentNum;
+                _presetNo = presetNum;
                 IsRead = true;
-                ProPresetInfoGet farm = new ProPresetInfoGet();
+                ProPresetInfoGet presetInfo = new ProPresetInfoGet();
                 // Only the preset-info request is sent here; RecAckEvents queues the parameter
                 // frames when it is acknowledged.
-                FrameBuild.BuildFrame(dr, farm, CFunIndex.F_ReadPreset2, false);
+                FrameBuild.BuildFrame(dr, presetInfo, CFunIndex.F_ReadPreset2, false);
 
             }
             else
@@ -307,9 +307,9 @@ namespace TouchController.Helper
             {
                 return false;
             }
-            _tempDicList.Clear();
+            _frameQueues.Clear();
             DataRow fistdr = null;
-            int dddd = 0;
+            int frameCount = 0;
             if (drs == null)
             {
                 drs = CSysMess.ProjectDt.Select();
@@ -327,8 +327,8 @@ namespace TouchController.Helper
                     string key = dr["guid"].ToString();
                     Queue<DataFrame> td = new Queue<DataFrame>();
                     td = GetDevParam(dr, CFunIndex.F_ReadData, 0, true);
-                    dddd += td.Count;
-                    _tempDicList[key] = td;
+                    frameCount += td.Count;
+                    _frameQueues[key] = td;
                 }
             }
             if (fistdr != null)
@@ -336,8 +336,8 @@ namespace TouchController.Helper
                 _readMark = ReadMark.ReadAll;
                 IsTimeOut = false;
                 IsRead = true;
-                ProPresetInfoGet farm = new ProPresetInfoGet();
-                FrameBuild.BuildFrame(fistdr, farm, CFunIndex.F_ReadPreset2, false);
+                ProPresetInfoGet presetInfo = new ProPresetInfoGet();
+                FrameBuild.BuildFrame(fistdr, presetInfo, CFunIndex.F_ReadPreset2, false);
                 lastTime = DateTime.Now;
                 tmTimeOut.Start();
                 IsCancel = false;
@@ -381,8 +381,7 @@ namespace TouchController.Helper
                     System.Threading.Thread.Sleep(100);
                     if(row != null && netDev!=null )
                     {
-                        var ret = TcpSend.ConnectTCP(netDev.IP, Convert.ToInt32(netDev.PortNo));
-                        if (ret==false)
+                        if (!TcpSend.ConnectTCP(netDev.IP, Convert.ToInt32(netDev.PortNo)))
                         {
                             CSysMess.IsConnecting = false;
                             return;
@@ -406,9 +405,9 @@ namespace TouchController.Helper
                             return;
                         }
                         // addr1 must parse as uint and addr as ushort, or this throws.
-                        var addr = uint.Parse(row["addr1"].ToString());
-                        var addr2 = ushort.Parse(row["addr"].ToString());
-                        FrameBuild.Broadcast(row, addr, addr2);
+                        var addr1 = uint.Parse(row["addr1"].ToString());
+                        var addr = ushort.Parse(row["addr"].ToString());
+                        FrameBuild.Broadcast(row, addr1, addr);
                     }
                 }
             }
@@ -444,8 +443,7 @@ namespace TouchController.Helper
                 {
                     // A failed connection ends the refresh and clears IsConnecting, so a later call
                     // can try again.
-                    var ret = TcpSend.ConnectTCP(netDev.IP, Convert.ToInt32(netDev.PortNo));
-                    if (ret == false)
+                    if (!TcpSend.ConnectTCP(netDev.IP, Convert.ToInt32(netDev.PortNo)))
                     {
                         CSysMess.IsConnecting = false;
                         return;
@@ -462,7 +460,7 @@ namespace TouchController.Helper
                     int nms = 0;
                     while (true)
                     {
-                        bool isreed = false;
+                        bool targetOnline = false;
                         // Stops after about 100 passes (10000 / 100), or sooner on cancel.
                         if (bworker.CancellationPending || nms >= totalms)
                         {
@@ -493,7 +491,7 @@ namespace TouchController.Helper
                             {
                                 if (dm.Online == true)
                                 {
-                                    isreed = true;
+                                    targetOnline = true;
                                     break;
                                 }
                             }
@@ -507,13 +505,13 @@ namespace TouchController.Helper
                                 {
                                     continue;
                                 }
-                                var addr = uint.Parse(dr["addr1"].ToString());
-                                var addr2 = ushort.Parse(dr["addr"].ToString());
+                                var addr1 = uint.Parse(dr["addr1"].ToString());
+                                var addr = ushort.Parse(dr["addr"].ToString());
 
-                                FrameBuild.Broadcast(dr, addr, addr2);
+                                FrameBuild.Broadcast(dr, addr1, addr);
                             }
                         }
-                        if (isreed)
+                        if (targetOnline)
                         {
                             break;
                         }
@@ -555,7 +553,7 @@ namespace TouchController.Helper
             if(getPresetNames)
             {
                 ProPresetSave pro = new ProPresetSave();
-                for (int i = 0; i < (int)dm.PresetFlag.Length; i++)
+                for (int i = 0; i < dm.PresetFlag.Length; i++)
                 {
                     pro.PresetNo = Convert.ToUInt32(i);
                     DataFrame frame = FrameBuild.BuildFrame(dr, pro, CFunIndex.F_PresetName);
@@ -598,14 +596,10 @@ namespace TouchController.Helper
                 DataFrame frame = FrameBuild.BuildFrame(dr, dm.AutoMixOut, funIndex);
                 qt.Enqueue(frame);
             }
-            DataFrame frame3 = FrameBuild.BuildFrame(dr, dm.HardwareVer, CFunIndex.F_ReadHwVer);
-            qt.Enqueue(frame3);
-            DataFrame frame4 = FrameBuild.BuildFrame(dr, dm.FactoryName, CFunIndex.F_ReadFacPara);
-            qt.Enqueue(frame4);
-            DataFrame frame5 = FrameBuild.BuildFrame(dr, dm.DevName, CFunIndex.F_ReadDevName);
-            qt.Enqueue(frame5);
-            DataFrame frame6 = FrameBuild.BuildFrame(dr, dm.DevName, CFunIndex.F_SetFactoryPasswd);
-            qt.Enqueue(frame6);
+            qt.Enqueue(FrameBuild.BuildFrame(dr, dm.HardwareVer, CFunIndex.F_ReadHwVer));
+            qt.Enqueue(FrameBuild.BuildFrame(dr, dm.FactoryName, CFunIndex.F_ReadFacPara));
+            qt.Enqueue(FrameBuild.BuildFrame(dr, dm.DevName, CFunIndex.F_ReadDevName));
+            qt.Enqueue(FrameBuild.BuildFrame(dr, dm.DevName, CFunIndex.F_SetFactoryPasswd));
             if (dm.PresetLockParam != null)
             {
                 {
@@ -614,14 +608,14 @@ namespace TouchController.Helper
                 }
                 if(funIndex== CFunIndex.F_ReadData)
                 {
-                    for (int i = 0; i < (int)dm.PresetFlag.Length; i++)
+                    for (int i = 0; i < dm.PresetFlag.Length; i++)
                     {
                         if(dm.PresetFlag[i]!=0)
                         {
                             // Lock params are read only for presets whose flag is non-zero, and
                             // only when reading data.
-                            DataFrame frame1 = FrameBuild.BuildFrame(dr, dm.PresetLockParams[i], funIndex);
-                            qt.Enqueue(frame1);
+                            DataFrame frame = FrameBuild.BuildFrame(dr, dm.PresetLockParams[i], funIndex);
+                            qt.Enqueue(frame);
                         }
                     }
                 }
@@ -665,47 +659,47 @@ namespace TouchController.Helper
 
             for (int i = 0; i < dm.InputNames.Keys.Count; i++)
             {
-                string keys = dm.InputNames.Keys.ToArray()[i];
-                if (dm.GainList == null || !dm.GainList.ContainsKey(keys) || dm.GainList[keys] == null)
+                string key = dm.InputNames.Keys.ToArray()[i];
+                if (dm.GainList == null || !dm.GainList.ContainsKey(key) || dm.GainList[key] == null)
                 {
                     arc.InGainList[i] = null;
                 }
                 else
                 {
-                    arc.InGainList[i] = dm.GainList[keys].Clone() as ProGain;
+                    arc.InGainList[i] = dm.GainList[key].Clone() as ProGain;
                 }
-                if (dm.ChannelNames == null || !dm.ChannelNames.ContainsKey(keys) || dm.ChannelNames[keys] == null)
+                if (dm.ChannelNames == null || !dm.ChannelNames.ContainsKey(key) || dm.ChannelNames[key] == null)
                 {
                     arc.InChannelNameList[i] = null;
                 }
                 else
                 {
-                    arc.InChannelNameList[i] = dm.ChannelNames[keys].Clone() as ProChanel_Name_Set;
+                    arc.InChannelNameList[i] = dm.ChannelNames[key].Clone() as ProChanel_Name_Set;
                 }
-                if (dm.AutoMixInList == null || !dm.AutoMixInList.ContainsKey(keys) || dm.AutoMixInList[keys] == null)
+                if (dm.AutoMixInList == null || !dm.AutoMixInList.ContainsKey(key) || dm.AutoMixInList[key] == null)
                 {
                     arc.AutoMixInList[i] = null;
                 }
                 else
                 {
-                    arc.AutoMixInList[i] = dm.AutoMixInList[keys].Clone() as ProAutoMix_In_Set;
+                    arc.AutoMixInList[i] = dm.AutoMixInList[key].Clone() as ProAutoMix_In_Set;
                 }
             }
             for (int i = 0; i < dm.OutputNames.Keys.Count; i++)
             {
-                string keys = dm.OutputNames.Keys.ToArray()[i];
-                if (dm.GainList != null && dm.GainList.ContainsKey(keys))
+                string key = dm.OutputNames.Keys.ToArray()[i];
+                if (dm.GainList != null && dm.GainList.ContainsKey(key))
                 {
                     // Outputs missing from GainList stay null in the array.
-                    arc.OutGainList[i] = dm.GainList[keys].Clone() as ProGain;
+                    arc.OutGainList[i] = dm.GainList[key].Clone() as ProGain;
                 }
-                if (dm.ChannelNames == null || !dm.ChannelNames.ContainsKey(keys) || dm.ChannelNames[keys] == null)
+                if (dm.ChannelNames == null || !dm.ChannelNames.ContainsKey(key) || dm.ChannelNames[key] == null)
                 {
                     arc.OutChannelNameList[i] = null;
                 }
                 else
                 {
-                    arc.OutChannelNameList[i] = dm.ChannelNames[keys].Clone() as ProChanel_Name_Set;
+                    arc.OutChannelNameList[i] = dm.ChannelNames[key].Clone() as ProChanel_Name_Set;
                 }
                 if (dm.AutoMixOut != null)
                 {

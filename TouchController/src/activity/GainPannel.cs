@@ -944,8 +944,8 @@ namespace TouchController.activity
 
             // The main fader starts from the channel range and only takes its own range if a
             // G_GAIN "Gain" row exists.
-            float minValue1 = minValue;
-            float maxValue1 = maxValue;
+            float mainMinValue = minValue;
+            float mainMaxValue = maxValue;
 
 
 
@@ -961,16 +961,16 @@ namespace TouchController.activity
                         continue;
                     }
 
-                    maxValue1 = DataOpr.ToFloat(r["maxvalue"], 0f);
-                    minValue1 = DataOpr.ToFloat(r["minvalue"], 0f);
+                    mainMaxValue = DataOpr.ToFloat(r["maxvalue"], 0f);
+                    mainMinValue = DataOpr.ToFloat(r["minvalue"], 0f);
 
                 }
                 gainMain.ChannelName = "Main";
                 gainMain.ShowPercent = true;
                 gainMain.Gain = null;
                 gainMain.Gain = CSysMess.CurMess.G_Gain;
-                gainMain.MinValue = minValue1;
-                gainMain.MaxValue = maxValue1;
+                gainMain.MinValue = mainMinValue;
+                gainMain.MaxValue = mainMaxValue;
 
                 gainMain.IsMainGain = true;
                 gainMain.ResetControl();
