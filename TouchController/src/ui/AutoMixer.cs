@@ -226,7 +226,7 @@ namespace TouchController.ui
             // Each product id has its own defaults table; the input rows set the gain and priority
             // ranges used later by InitBtnList, so this must run before it.
             DataTable defTable = CSysMess.DefValueDt[proId];
-            DataRow[] rows = defTable.Select(string.Format("module='AutoMix_In_Set'"));
+            DataRow[] rows = defTable.Select("module='AutoMix_In_Set'");
             byte defMute = 0;
             byte defAuto = 0;
             float defGain = 0;
@@ -257,37 +257,37 @@ namespace TouchController.ui
 
                 }
             }
-            DataRow[] rowtmp1 = defTable.Select("module='AutoMix_Out_Set' and parmname='Out_Gain'");
-            DataRow[] rowtmp2 = defTable.Select("module='AutoMix_Out_Set' and parmname='Response_Time'");
-            DataRow[] rowtmp3 = defTable.Select("module='AutoMix_Out_Set' and parmname='Slope'");
+            DataRow[] outGainRows = defTable.Select("module='AutoMix_Out_Set' and parmname='Out_Gain'");
+            DataRow[] responseTimeRows = defTable.Select("module='AutoMix_Out_Set' and parmname='Response_Time'");
+            DataRow[] slopeRows = defTable.Select("module='AutoMix_Out_Set' and parmname='Slope'");
             // Each output parameter is optional in the table; if a row is missing, the slider
             // keeps its old range and the default stays 0.
-            if (rowtmp1.Length != 0)
+            if (outGainRows.Length != 0)
             {
-                defOutGain = DataOpr.ToFloat(rowtmp1[0]["defvalue"], 0);
-                sliderGain.MaxValue= DataOpr.ToFloat(rowtmp1[0]["maxvalue"], 0);
-                sliderGain.MinValue= DataOpr.ToFloat(rowtmp1[0]["minvalue"], 0);
+                defOutGain = DataOpr.ToFloat(outGainRows[0]["defvalue"], 0);
+                sliderGain.MaxValue= DataOpr.ToFloat(outGainRows[0]["maxvalue"], 0);
+                sliderGain.MinValue= DataOpr.ToFloat(outGainRows[0]["minvalue"], 0);
                 sliderGain.Unit = "dB";
             }
-            if (rowtmp2.Length != 0)
+            if (responseTimeRows.Length != 0)
             {
-                defreTime = DataOpr.ToUint32(rowtmp2[0]["defvalue"], 0);
-                sliderTime.MaxValue =DataOpr.ToUint32(rowtmp2[0]["maxvalue"], 0);
-                sliderTime.MinValue= DataOpr.ToUint32(rowtmp2[0]["minvalue"], 0);
+                defreTime = DataOpr.ToUint32(responseTimeRows[0]["defvalue"], 0);
+                sliderTime.MaxValue =DataOpr.ToUint32(responseTimeRows[0]["maxvalue"], 0);
+                sliderTime.MinValue= DataOpr.ToUint32(responseTimeRows[0]["minvalue"], 0);
                 sliderTime.Unit = "ms";
             }
-            if (rowtmp3.Length != 0)
+            if (slopeRows.Length != 0)
             {
-                defSlope = DataOpr.ToFloat(rowtmp3[0]["defvalue"], 0);
-                sliderRatio.MaxValue = DataOpr.ToFloat(rowtmp3[0]["maxvalue"], 0);
-                sliderRatio.MinValue = DataOpr.ToFloat(rowtmp3[0]["minvalue"], 0);
+                defSlope = DataOpr.ToFloat(slopeRows[0]["defvalue"], 0);
+                sliderRatio.MaxValue = DataOpr.ToFloat(slopeRows[0]["maxvalue"], 0);
+                sliderRatio.MinValue = DataOpr.ToFloat(slopeRows[0]["minvalue"], 0);
                 sliderRatio.Unit = "";
             }
 
             // The MIXER Mute default is a comma-separated list of route keys; a route whose key is
             // in that list starts unmuted, any other "AutoMix-Out" route starts muted. Indexing
             // [0] assumes the table holds this row.
-            string[] defMuteIn = defTable.Select(string.Format("module='MIXER' and parmname='Mute'"))[0]["defvalue"].ToString()
+            string[] defMuteIn = defTable.Select("module='MIXER' and parmname='Mute'")[0]["defvalue"].ToString()
                 .Split(',');
             // Only a reset writes to the model and device; at start-up this method only reads
             // ranges and defaults.
@@ -398,24 +398,24 @@ namespace TouchController.ui
             }
             for (int i = 0; i < linearAutoOut.ChildCount; i++)
             {
-                MyToggleButton sb = linearAutoOut.GetChildAt(i) as MyToggleButton;
-                if (sb != null)
+                MyToggleButton btn = linearAutoOut.GetChildAt(i) as MyToggleButton;
+                if (btn != null)
                 {
-                    string key = sb.Tag.ToString();
+                    string key = btn.Tag.ToString();
                     if (mess.MixerList.ContainsKey(key))
                     {
                         // The label is the child's position plus one, counting any non-button
                         // children too, so the numbers can skip.
-                        sb.Text = (i + 1).ToString();
-                        sb.Visibility = ViewStates.Visible;
-                        sb.Checked = (mess.MixerList[key].Mixer.Mute == 0);
+                        btn.Text = (i + 1).ToString();
+                        btn.Visibility = ViewStates.Visible;
+                        btn.Checked = (mess.MixerList[key].Mixer.Mute == 0);
                         // Click is attached only to buttons that have a route; hidden ones never
                         // respond.
-                        sb.Click += Auto_Click;
+                        btn.Click += Auto_Click;
                     }
                     else
-                        sb.Visibility = ViewStates.Gone;
-                    AutoButtonMap[key] = sb;
+                        btn.Visibility = ViewStates.Gone;
+                    AutoButtonMap[key] = btn;
                 }
             }
             sliderGain.slValue.CurrentValue = mess.AutoMixOut.Mixer.Out_Gain;

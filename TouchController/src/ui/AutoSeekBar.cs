@@ -183,7 +183,7 @@ namespace TouchController.ui
             slGain.ThumbUp += SeekBar_ThumbUp;
             slGain.ThumbDown += SeekBar_ThumbDown;
             btnMute.CheckedChange += BtnMute_CheckedChange;
-            btnBypass.CheckedChange += BtnPower_CheckedChange;
+            btnBypass.CheckedChange += BtnBypass_CheckedChange;
             ValueText.FocusChange += ValueTextBox_FocusChange;
             ValueText.EditorAction += ValueText_EditorAction; ;
             PRText.FocusChange += PRText_FocusChange;
@@ -400,7 +400,7 @@ namespace TouchController.ui
             Mixer.Mixer.Mute = (byte)(1 - Mixer.Mixer.Mute);
             FrameBuild.UpdateAm(CurRow, Mixer);
         }
-        private void BtnPower_CheckedChange(object sender, Android.Widget.CompoundButton.CheckedChangeEventArgs e)
+        private void BtnBypass_CheckedChange(object sender, Android.Widget.CompoundButton.CheckedChangeEventArgs e)
         {
             if (reseting) return;
 

@@ -147,13 +147,11 @@ namespace TouchController.ui
                 _isMainGain = value;
                 if (_isMainGain)
                 {
-                    LinearLayout.LayoutParams lp = new LinearLayout.LayoutParams(0, -1, 0);
-                    VUPannel.LayoutParameters = lp;
+                    VUPannel.LayoutParameters = new LinearLayout.LayoutParams(0, ViewGroup.LayoutParams.MatchParent, 0);
                 }
                 else
                 {
-                    LinearLayout.LayoutParams lp = new LinearLayout.LayoutParams(0, -1, 1);
-                    VUPannel.LayoutParameters = lp;
+                    VUPannel.LayoutParameters = new LinearLayout.LayoutParams(0, ViewGroup.LayoutParams.MatchParent, 1);
                 }
             }
         }
@@ -317,7 +315,7 @@ namespace TouchController.ui
         private void Init()
         {
 
-            View rootview = LayoutInflater.From(this.Context).Inflate(Resource.Layout.ViewGainSeekBar, this, true);
+            LayoutInflater.From(this.Context).Inflate(Resource.Layout.ViewGainSeekBar, this, true);
 
             #region Events
             TickBar.DrawEvent += TickBar_DrawEvent; ;
@@ -341,18 +339,18 @@ namespace TouchController.ui
         /// </summary>
         protected override void OnMeasure(int widthMeasureSpec, int heightMeasureSpec)
         {
-            LinearLayout.LayoutParams l3 = (LinearLayout.LayoutParams)LayoutParameters;
-            l3.Width = BeginningActivity.ScreenWidth / 9;
-            LayoutParameters = l3;
+            LinearLayout.LayoutParams layoutParams = (LinearLayout.LayoutParams)LayoutParameters;
+            layoutParams.Width = BeginningActivity.ScreenWidth / 9;
+            LayoutParameters = layoutParams;
             base.OnMeasure(widthMeasureSpec, heightMeasureSpec);
 
         }
 
         protected override void OnLayout(bool changed, int left, int top, int right, int bottom)
         {
-            LinearLayout.LayoutParams l3 = (LinearLayout.LayoutParams)LayoutParameters;
-            l3.Width = BeginningActivity.ScreenWidth / 9;
-            LayoutParameters = l3;
+            LinearLayout.LayoutParams layoutParams = (LinearLayout.LayoutParams)LayoutParameters;
+            layoutParams.Width = BeginningActivity.ScreenWidth / 9;
+            LayoutParameters = layoutParams;
             base.OnLayout(changed, left, top, right, bottom);
         }
 
@@ -395,18 +393,18 @@ namespace TouchController.ui
                         return;
                     }
 
-                    float Vu;
+                    float newVu;
 
                     // Linear map from dB to fraction, e.g. -25 dB gives (-25+70)/90 = 0.5. Levels
                     // above 20 dB give more than 1, and the mask clamp absorbs this.
-                    Vu = (mDb - min) / (max - min);
+                    newVu = (mDb - min) / (max - min);
 
                     // When the value is unchanged, the mask is still re-applied so the panel
                     // redraws.
-                    if (VU == Vu)
+                    if (VU == newVu)
                         MaskHeight = Math.Min(1, Math.Max(0, 1 - VU));
                     else
-                        VU = Vu;
+                        VU = newVu;
                 });
             });
         }

@@ -345,7 +345,7 @@ namespace TouchController.ui
 
             // The indexer throws when the product id has no default table. The fallbacks below
             // apply only when no Gain or Mute row exists.
-            DataRow[] mixDr = CSysMess.DefValueDt[proId].Select(string.Format("module='MIXER'"));
+            DataRow[] mixDr = CSysMess.DefValueDt[proId].Select("module='MIXER'");
             string[] muteAry = new string[0];
             float minValue = -60;
             float maxValue = 15f;
@@ -408,9 +408,9 @@ namespace TouchController.ui
             foreach (var kv in btnMap)
             {
                 var Mkey = kv.Key;
-                var ary = Mkey.Split(new char[] { '-' }, StringSplitOptions.RemoveEmptyEntries);
-                var inTag = ary[0];
-                var outTag = ary[1];
+                var keyParts = Mkey.Split(new char[] { '-' }, StringSplitOptions.RemoveEmptyEntries);
+                var inTag = keyParts[0];
+                var outTag = keyParts[1];
 
                 if (dm.MixerList.ContainsKey(Mkey))
                 {
@@ -498,7 +498,7 @@ namespace TouchController.ui
             // Input columns share 16 weight units evenly. For example, 8 inputs give each column a
             // weight of 2, next to the fixed 1.5 weight of the output label. A device with zero
             // inputs makes this division infinite.
-            float outW = 16.0f / dm.InputNames.Count;
+            float columnWeight = 16.0f / dm.InputNames.Count;
             for (int j = 0; j <= 16; j++)
             {
                 string OutKey = "Out" + (j == 0 ? "" : (j - 1).ToString());
@@ -514,7 +514,7 @@ namespace TouchController.ui
                             // Input headers are lettered: In0 shows "In A" and In1 shows "In B".
                             tv.Text = "In " + ((char)('A' + (i - 1)));
                             tv.Gravity = GravityFlags.CenterHorizontal | GravityFlags.CenterVertical;
-                            var lp = new LayoutParams(0, ViewGroup.LayoutParams.MatchParent, outW);
+                            var lp = new LayoutParams(0, ViewGroup.LayoutParams.MatchParent, columnWeight);
                             tv.LayoutParameters = lp;
                             tv.Tag = InKey;
                             tv.SetSingleLine(true);
@@ -554,7 +554,7 @@ namespace TouchController.ui
                         var key = "In" + (i - 1) + "-Out" + (j - 1);
                         if (dm.MixerList.ContainsKey(key))
                         {
-                            var btnLp = new LayoutParams(0, ViewGroup.LayoutParams.MatchParent, outW);
+                            var btnLp = new LayoutParams(0, ViewGroup.LayoutParams.MatchParent, columnWeight);
                             var btn = new ToggleButton(Context);
                             btn.Gravity = GravityFlags.CenterHorizontal | GravityFlags.CenterVertical;
                             btnLp.SetMargins(DensityUtil.DipToPixel(Context, 1), DensityUtil.DipToPixel(Context, 1), DensityUtil.DipToPixel(Context, 1), DensityUtil.DipToPixel(Context, 1));

@@ -152,9 +152,9 @@ namespace TouchController.ui
 
             // ChannelKey has the form "InN-OutM", for example "In2-Out5" gives the tags "In2" and
             // "Out5". A key without a dash throws on the second index.
-            var tmp = ChannelKey.Split(new char[] { '-' }, StringSplitOptions.RemoveEmptyEntries);
-            string inTag = tmp[0];
-            string outTag = tmp[1];
+            var keyParts = ChannelKey.Split(new char[] { '-' }, StringSplitOptions.RemoveEmptyEntries);
+            string inTag = keyParts[0];
+            string outTag = keyParts[1];
 
             string inName = "";
             string outName = "";
@@ -274,7 +274,7 @@ namespace TouchController.ui
                     // The typed percentage is scaled by 100 into progress steps, for example
                     // "37.5" becomes progress 3750, and then mapped back to a gain.
                     value = SeekBar.GetValueFromProgress((int)(value * 100));
-                    value = (float)Math.Min(MaxValue, Math.Max(MinValue, value));
+                    value = Math.Min(MaxValue, Math.Max(MinValue, value));
                     SeekBar.CurrentValue = value;
                     ValueText.Text = string.Format("{0:f1}", SeekBar.Progress / 100f);
 
@@ -285,7 +285,7 @@ namespace TouchController.ui
                     // and committed.
                     if (!float.TryParse(ValueText.Text, out value))
                         value = SeekBar.CurrentValue;
-                    value = (float)Math.Min(MaxValue, Math.Max(MinValue, value));
+                    value = Math.Min(MaxValue, Math.Max(MinValue, value));
                     SeekBar.CurrentValue = value;
                     ValueText.Text = string.Format("{0:f1} dB", SeekBar.CurrentValue);
                 }

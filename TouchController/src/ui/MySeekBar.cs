@@ -92,21 +92,21 @@ namespace TouchController.ui
             }
         }
 
-        public MySeekBar(Context paramContext)
-            : base(paramContext)
+        public MySeekBar(Context context)
+            : base(context)
         {
-            Init(paramContext);
+            Init(context);
         }
 
-        public MySeekBar(Context paramContext, IAttributeSet paramAttributeSet)
-            : base(paramContext, paramAttributeSet)
+        public MySeekBar(Context context, IAttributeSet attrs)
+            : base(context, attrs)
         {
-            Init(paramContext);
+            Init(context);
         }
 
-        public MySeekBar(Context paramContext, IAttributeSet paramAttributeSet, int paramInt) : base(paramContext, paramAttributeSet, paramInt)
+        public MySeekBar(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr)
         {
-            Init(paramContext);
+            Init(context);
         }
 
         public MySeekBar(Context context, IAttributeSet attrs, int defStyleAttr, int defStyleRes)
@@ -116,13 +116,13 @@ namespace TouchController.ui
         }
 
 
-        public virtual void Init(Context paramContext)
+        public virtual void Init(Context context)
         {
             Console.WriteLine("进入Init");
             // Max is a placeholder until MinValue or MaxValue is set.
             Max = 1000;
             gestureListener = new OnGestureListener(this);
-            gestureDetector = new GestureDetector(paramContext, gestureListener);
+            gestureDetector = new GestureDetector(context, gestureListener);
             // Once a thumb exists, any progress change that comes neither from a drag nor from
             // CurrentValue is reverted to the last accepted progress. This blocks the base class's
             // own jumps.
@@ -185,14 +185,14 @@ namespace TouchController.ui
             int mWidth = this.Width - thumbW;
             // The thumb centre runs from halfWidth to Width minus halfWidth in proportion to
             // progress.
-            int thumbX = this.Progress * mWidth / this.Max + (int)halfWidth;
+            int thumbX = this.Progress * mWidth / this.Max + halfWidth;
             Rect bound = thumb.Bounds;
 
             int bound_ThumbTop = bound.Top;
             int bound_ThumbBottom = bound.Bottom;
             float X = e.GetX();
 
-            Rect thumb_rect = new Rect((int)(thumbX - halfWidth), bound_ThumbTop, (int)(thumbX + halfWidth), bound_ThumbBottom);
+            Rect thumb_rect = new Rect(thumbX - halfWidth, bound_ThumbTop, thumbX + halfWidth, bound_ThumbBottom);
 
             switch (e.Action)
             {

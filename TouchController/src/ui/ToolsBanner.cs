@@ -220,7 +220,7 @@ namespace TouchController.ui
         {
             // Inflation must come first, because the lazy button accessors below search the
             // inflated children.
-            View rootView = LayoutInflater.From(this.Context).Inflate(Resource.Layout.ToolsBanner, this, true);
+            LayoutInflater.From(this.Context).Inflate(Resource.Layout.ToolsBanner, this, true);
 
 
             // CSysMess.CurMess must already be set when the banner is built; the name and the

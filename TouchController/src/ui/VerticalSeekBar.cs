@@ -65,21 +65,21 @@ namespace TouchController.ui
         private bool isup;
         private int oldProgress;
 
-        public VerticalSeekBar(Context paramContext) : base(paramContext)
+        public VerticalSeekBar(Context context) : base(context)
         {
-            Init(paramContext);
+            Init(context);
         }
 
-        public VerticalSeekBar(Context paramContext, IAttributeSet paramAttributeSet)
-            : base(paramContext, paramAttributeSet)
+        public VerticalSeekBar(Context context, IAttributeSet attrs)
+            : base(context, attrs)
         {
-            Init(paramContext);
+            Init(context);
         }
 
-        public VerticalSeekBar(Context paramContext, IAttributeSet paramAttributeSet, int paramInt)
-            : base(paramContext, paramAttributeSet, paramInt)
+        public VerticalSeekBar(Context context, IAttributeSet attrs, int defStyleAttr)
+            : base(context, attrs, defStyleAttr)
         {
-            Init(paramContext);
+            Init(context);
         }
 
         public VerticalSeekBar(Context context, Android.Util.IAttributeSet attrs, int defStyleAttr, int defStyleRes) : base(context, attrs, defStyleAttr, defStyleRes)
@@ -87,10 +87,10 @@ namespace TouchController.ui
             Init(context);
         }
 
-        public virtual void Init(Context paramContext)
+        public virtual void Init(Context context)
         {
             gestureListener = new OnGestureListener(this);
-            gestureDetector = new GestureDetector(paramContext, gestureListener);
+            gestureDetector = new GestureDetector(context, gestureListener);
             // The MaxValue and MinValue setters overwrite this value with the range times 100.
             Max = 1000;
 
@@ -126,8 +126,8 @@ namespace TouchController.ui
 
         }
 
-        public VerticalSeekBar(System.IntPtr a, Android.Runtime.JniHandleOwnership b)
-                : base(a, b)
+        public VerticalSeekBar(System.IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer)
+                : base(javaReference, transfer)
         {
 
 
@@ -143,9 +143,7 @@ namespace TouchController.ui
         {
             // This is the inverse of CurrentValue and truncates toward zero. With 0..12 and Max
             // 1200, value 6.5 gives 650. If the range is zero, this divides by zero.
-            float h = (value - mMinValue) / (mMaxValue - mMinValue) * (float)Max;
-
-            return (int)h;
+            return (int)((value - mMinValue) / (mMaxValue - mMinValue) * Max);
         }
 
         public float GetValueFromProgress(int progress)
@@ -185,11 +183,11 @@ namespace TouchController.ui
                 bool isLong = (lastscale == MaxValue || lastscale == MinValue || lastscale == 0 || (lastscale % 15) == 0);
                 // Maps the scale value to a vertical pixel, with MinValue at the bottom. Half the
                 // thumb width is inset at each end, and the result is nudged down 3dp.
-                float x = this.Height - w / 2 - (lastscale - MinValue) * (Height - w) / (MaxValue - MinValue) + DensityUtil.DipToPixel(Context, 3);
+                float y = this.Height - w / 2 - (lastscale - MinValue) * (Height - w) / (MaxValue - MinValue) + DensityUtil.DipToPixel(Context, 3);
 
                 {
                     //左
-                    drawScaleLine(canvas, padding_line, x, isLong ? padding_line_short : padding_line_short2, x);
+                    drawScaleLine(canvas, padding_line, y, isLong ? padding_line_short : padding_line_short2, y);
 
                 }
                 //文字
@@ -203,7 +201,7 @@ namespace TouchController.ui
 
                 if (isLong)
                 {
-                    canvas.DrawText(scaleText, tickbar.Width - padding_text + 3, x + AppResource.mScaleValueSize / 2, AppResource.mScaleValuePaint);
+                    canvas.DrawText(scaleText, tickbar.Width - padding_text + 3, y + AppResource.mScaleValueSize / 2, AppResource.mScaleValuePaint);
                 }
 
                 if (lastscale >= (int)MaxValue)
@@ -248,13 +246,13 @@ namespace TouchController.ui
             canvas.Translate(-(float)Height, 0);
             base.OnDraw(canvas);
         }
-        protected override void OnMeasure(int paramInt1, int paramInt2)
+        protected override void OnMeasure(int widthMeasureSpec, int heightMeasureSpec)
         {
 
             try
             {
                 //宽，高
-                base.OnMeasure(paramInt2, paramInt1);
+                base.OnMeasure(heightMeasureSpec, widthMeasureSpec);
                 //进度条整体宽高swap
                 SetMeasuredDimension(base.MeasuredHeight, base.MeasuredWidth);
             }
@@ -421,14 +419,14 @@ namespace TouchController.ui
             {
                 bitmap.Recycle();
             }
-            BitmapDrawable d2 = new BitmapDrawable(scaledBitmap);
+            BitmapDrawable drawable = new BitmapDrawable(scaledBitmap);
             // A density of 0 means none was set, so the display density is applied to avoid wrong
             // scaling.
-            if (d2.Bitmap.Density == 0)
+            if (drawable.Bitmap.Density == 0)
             {
-                d2.SetTargetDensity(Context.Resources.DisplayMetrics);
+                drawable.SetTargetDensity(Context.Resources.DisplayMetrics);
             }
-            return d2;
+            return drawable;
         }
     }
 }
